@@ -262,7 +262,10 @@ public class HevConnect
         {
             Destroy();
         }
-        connect = new WrappedSocket(receiveBuffer, ipAddress, port, protocolType, OnConnected, OnReceiveCallback);
+        // The constructor waits for the connection, whose callback may run on another thread
+        // before connect is assigned: OnConnected waits for this lock.
+        lock (loadProgressLock)
+            connect = new WrappedSocket(receiveBuffer, ipAddress, port, protocolType, OnConnected, OnReceiveCallback);
 	}
 
     // //シリアルポート開通
@@ -381,9 +384,9 @@ public class HevConnect
 	{
 		HevData hevData = DataStore.GetInstance().data;
 		var patternDataStack = hevData.patternDataStack;
-		// The second key character is read as the pattern digit. A key "a3bc" copied to pattern 5
-		// becomes "a5bc". This assumes single-digit pattern IDs.
-		foreach (var keyValue in hevData.data.Where(keyValue => { return int.Parse(keyValue.Key[1].ToString()) == fromPatternID; }).ToArray())
+		// Only pattern keys are copied; their second character is the pattern digit. A key "p3Bc"
+		// copied to pattern 5 becomes "p5Bc". This assumes single-digit pattern IDs.
+		foreach (var keyValue in hevData.data.Where(keyValue => { return keyValue.Key[0] == 'p' && int.Parse(keyValue.Key[1].ToString()) == fromPatternID; }).ToArray())
 		{
 			var copiedKey = keyValue.Key[0].ToString() + toPatternID.ToString() + keyValue.Key[2].ToString() + keyValue.Key[3].ToString();
 			patternDataStack[copiedKey] = keyValue.Value;
@@ -456,6 +459,7 @@ public class HevConnect
 	// 接続完了
 	private void OnConnected(IAsyncResult ar)
 	{
+		lock (loadProgressLock)
 		try
 		{
 			// 本当はsocketがttl切れを起こすのを検知したいけどできないから接続時に初期化処理

@@ -50,9 +50,9 @@ public class LsSelectManager : MonoBehaviour
         for (int i = 0; i < lsFieldActions.Length; i++)
         {
             string str = lsFieldActions[i].fieldId;
-            // Assumes IDs of at least four characters with the input digit at position 1; e.g.
-            // "p0Ad" with index 2 becomes "p3Ad". Only a single-digit input keeps the length.
-            lsFieldActions[i].fieldId = str[0].ToString() + (index + 1).ToString() + str[2].ToString() + str[3].ToString();
+            // Pattern IDs get the selected pattern and input, e.g. "p1Ad" with index 2 becomes
+            // "p1Cd"; input IDs get the input.
+            lsFieldActions[i].fieldId = HevData.RewriteInputID(HevData.RewritePatternID(str, selectedPatternNumber, index), index);
         }
     }
 

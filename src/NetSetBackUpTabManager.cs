@@ -154,9 +154,7 @@ public class NetSetBackUpTabManager : MonoBehaviour
 
         if (isUseRs232c)
         {
-            // isSocket is set true for the serial choice and false for TCP/UDP; code reading the
-            // flag depends on this exact meaning.
-            DataStore.GetInstance().userConfig.isSocket = true;
+            DataStore.GetInstance().userConfig.isSocket = false;
 
             // UIを選択状態にす
             tcpIpCheckmarkObj.SetActive(false);
@@ -167,7 +165,7 @@ public class NetSetBackUpTabManager : MonoBehaviour
         }
         else
         {
-            DataStore.GetInstance().userConfig.isSocket = false;
+            DataStore.GetInstance().userConfig.isSocket = true;
 
             // TCPチェックマークの表示
             tcpIpCheckmarkObj.SetActive(true);

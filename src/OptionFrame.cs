@@ -30,7 +30,7 @@ public class OptionFrame : MonoBehaviour
 
         string treeId = currentTreeContent.treeItem.ID;
         // Stored values are read under an id rewritten for the current pattern and input.
-        string rewritedId = HevData.RewritePatternID(treeId, currentPatternID, currentInputID);
+        string rewritedId = HevData.RewriteInputID(HevData.RewritePatternID(treeId, currentPatternID, currentInputID), currentInputID);
 
         ObjectReset();
         int inputNum = 0;
