@@ -13,8 +13,8 @@ public static class DebugScene
     {
         var canvasObject = SceneUtil.Root("Canvas");
         canvasObject.AddComponent<Canvas>();
-        canvasObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-        SharedScene.SetRect(canvasObject, 0, 0, 1920, 1080);
+        canvasObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(800, 450);
+        SharedScene.SetRect(canvasObject, 0, 0, 800, 450);
         var canvas = canvasObject.transform;
 
         // TestManage switches these four; OnChange on its first frame leaves the one at

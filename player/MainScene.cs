@@ -29,8 +29,8 @@ public static class MainScene
 
         var canvasObject = SceneUtil.Root("Canvas");
         canvasObject.AddComponent<Canvas>();
-        canvasObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-        canvasObject.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+        canvasObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(800, 450);
+        canvasObject.GetComponent<RectTransform>().sizeDelta = new Vector2(800, 450);
         var canvas = canvasObject.transform;
 
         SceneUtil.Child<Image>(canvas, "BackGround");

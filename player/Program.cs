@@ -39,6 +39,8 @@ public static class Program
             MainScene.Build();
         }
 
+        // The first frame (Start) runs before the first click, as the scene starts before any.
+        Frame();
         while (!Host.QuitRequested)
         {
             string line;
@@ -85,25 +87,26 @@ public static class Program
             return;
         }
         Console.WriteLine("> " + text);
+        string rest = text;
         try
         {
-            string command = NextToken(ref text);
+            string command = NextToken(ref rest);
             switch (command)
             {
                 case "type":
-                    TypeInto(Find(NextToken(ref text)).GetComponent<InputField>(), text);
+                    TypeInto(Find(NextToken(ref rest)).GetComponent<InputField>(), rest);
                     break;
                 case "show":
-                    string path = NextToken(ref text);
+                    string path = NextToken(ref rest);
                     Console.WriteLine("show " + path + ": " + Show(Find(path)));
                     break;
                 case "mouse":
-                    Host.MouseMove(Number(NextToken(ref text)), Number(NextToken(ref text)));
-                    if (text == "down") Host.MouseDown();
-                    else if (text == "up") Host.MouseUp();
+                    Host.MouseMove(Number(NextToken(ref rest)), Number(NextToken(ref rest)));
+                    if (rest == "down") Host.MouseDown();
+                    else if (rest == "up") Host.MouseUp();
                     break;
                 case "wait":
-                    double until = clock.Elapsed.TotalSeconds + Number(NextToken(ref text));
+                    double until = clock.Elapsed.TotalSeconds + Number(NextToken(ref rest));
                     do
                     {
                         Frame();
@@ -111,19 +114,20 @@ public static class Program
                     break;
                 default:
                     GameObject gameObject = Find(command);
-                    string componentName = NextToken(ref text);
-                    string methodName = NextToken(ref text);
-                    Call(FindComponent(gameObject, componentName), methodName, text.Length > 0 ? text : null);
+                    string componentName = NextToken(ref rest);
+                    string methodName = NextToken(ref rest);
+                    Call(FindComponent(gameObject, componentName), methodName, rest.Length > 0 ? rest : null);
                     break;
             }
         }
         catch (TargetInvocationException e)
         {
-            Console.WriteLine("error: " + line + ": " + e.InnerException);
+            Exception inner = e.InnerException;
+            Console.WriteLine("error: " + text + ": " + inner.GetType().Name + ": " + inner.Message + " " + (inner.StackTrace ?? "").Split('\n')[0].Trim());
         }
         catch (Exception e)
         {
-            Console.WriteLine("error: " + line + ": " + e.Message);
+            Console.WriteLine("error: " + text + ": " + e.Message);
         }
     }
 
@@ -243,6 +247,7 @@ public static class Program
     static void TypeInto(InputField field, string text)
     {
         if (field == null) throw new Exception("no InputField");
+        if (!field.gameObject.activeInHierarchy || !field.interactable) throw new Exception("the InputField is hidden or not interactable");
         field.text = "";
         foreach (char typed in text)
         {
@@ -259,6 +264,7 @@ public static class Program
     static string Show(GameObject gameObject)
     {
         var result = new StringBuilder("active=" + gameObject.activeInHierarchy);
+        if (gameObject.activeSelf != gameObject.activeInHierarchy) result.Append(" (activeSelf=True, a parent is hidden)");
         var text = gameObject.GetComponent<Text>();
         if (text != null) result.Append(" text=" + OneLine(text.text));
         var tmpText = gameObject.GetComponent<TextMeshProUGUI>();

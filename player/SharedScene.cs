@@ -4,7 +4,7 @@ using TMPro;
 
 /// <summary>
 /// Objects that both scenes hold under their Canvas: the option popup, the progress frame, the
-/// layout editor's window and its template. Sizes and positions are in canvas units (1920x1080
+/// layout editor's window and its template. Sizes and positions are in canvas units (800x450
 /// reference); a localPosition is the centre relative to the parent's centre.
 /// </summary>
 public static class SharedScene
@@ -17,7 +17,8 @@ public static class SharedScene
     {
         var popupObject = SceneUtil.Child(canvas, "HevOptionPopup");
         popupObject.SetActive(false);
-        // IsMouseInCheck and MoveClamped take the centre and size from here, inside an 800x450 area.
+        // IsMouseInCheck and MoveClamped take the centre and size from here, in an 800x450 frame
+        // centred on the mouse point (400, 225): here the mouse area x 220..580, y 25..425.
         SetRect(popupObject, 0, 0, 360, 400);
         var popup = popupObject.AddComponent<HevOptionPopup>();
 
@@ -80,7 +81,7 @@ public static class SharedScene
     public static GameObject BuildBlocker(Transform canvas)
     {
         var blocker = SceneUtil.Child(canvas, "Blocker");
-        SetRect(blocker, 0, 0, 1920, 1080);
+        SetRect(blocker, 0, 0, 800, 450);
         blocker.AddComponent<Canvas>();
         blocker.AddComponent<Image>();
         blocker.AddComponent<Button>();
@@ -124,28 +125,29 @@ public static class SharedScene
     {
         var controlObject = SceneUtil.Child(parent, "TestUIControl");
         controlObject.SetActive(false);
-        SetRect(controlObject, 0, 0, 1920, 1080);
+        SetRect(controlObject, 0, 0, 800, 450);
         controlObject.AddComponent<TestUIControl>();
 
         var sortChanger = SceneUtil.Child(controlObject.transform, "CanvasSortChanger");
         sortChanger.AddComponent<Canvas>();
-        SetRect(sortChanger, 0, 0, 1920, 1080);
+        SetRect(sortChanger, 0, 0, 800, 450);
 
         var background = SceneUtil.Child<Image>(sortChanger.transform, "CanvasBackground");
-        SetRect(background.gameObject, 0, 0, 1920, 1080);
+        SetRect(background.gameObject, 0, 0, 800, 450);
 
         // The windows' positions are measured from this area's corner, the mouse in canvas units.
         var controls = SceneUtil.Child(sortChanger.transform, "Controls");
-        SetRect(controls, 0, 0, 1920, 1080);
+        SetRect(controls, 0, 0, 800, 450);
         BuildControlTarget(controls.transform, "ControlTargetBase");
 
-        // Four rows, top first, at the lower right.
+        // Four rows, top first. Its hit test, like the popup's, takes the mouse less (400, 225) as
+        // the centre's frame: this rect is the mouse area x 700..780, y 20..180 (lower right).
         var priority = SceneUtil.Child(sortChanger.transform, "PriorityControl");
-        SetRect(priority, 800, -400, 200, 200);
+        SetRect(priority, 340, -125, 80, 160);
         for (int i = 0; i < 4; i++)
         {
             var row = SceneUtil.Child<Image>(priority.transform, "Row" + i);
-            SetRect(row.gameObject, 0, 75 - i * 50, 200, 50);
+            SetRect(row.gameObject, 0, 60 - i * 40, 80, 40);
         }
         priority.AddComponent<PriorityControl>();
         return controlObject;
@@ -199,11 +201,12 @@ public static class SharedScene
         var template = SceneUtil.Child(optionFrame.transform, "Template");
         template.SetActive(false);
 
-        // Numeric box: end of edit goes to OnEdited(false).
+        // Numeric box: end of edit goes to OnEdited(false), in each copy.
         var numeric = SceneUtil.Child(template.transform, "InputNumericFrame");
         SetRect(numeric, 0, 140, 160, 40);
-        var numericFrame = numeric.AddComponent<InputNumericFrame>();
-        SceneUtil.Child<InputField>(numeric.transform, "InputNumeric").onEndEdit.AddListener(_ => numericFrame.OnEdited(false));
+        var numericEndEdit = numeric.AddComponent<NumericEndEdit>();
+        numericEndEdit.frame = numeric.AddComponent<InputNumericFrame>();
+        numericEndEdit.field = SceneUtil.Child<InputField>(numeric.transform, "InputNumeric");
         SceneUtil.Child<Button>(numeric.transform, "ButtonUp");
         SceneUtil.Child<Button>(numeric.transform, "ButtonDown");
         SceneUtil.Child<Button>(numeric.transform, "ButtonDefault");
@@ -251,5 +254,22 @@ public static class SharedScene
         var rect = gameObject.GetComponent<RectTransform>();
         rect.localPosition = new Vector3(x, y, 0);
         rect.sizeDelta = new Vector2(width, height);
+    }
+}
+
+/// <summary>
+/// The numeric box's end-of-edit call to InputNumericFrame.OnEdited(false), which the scene file
+/// holds as a serialized listener that each copy of the template gets. Listeners added in code are
+/// not copied by Instantiate, so this component (copied, with its references to the copy) adds it
+/// when the copy wakes.
+/// </summary>
+public class NumericEndEdit : MonoBehaviour
+{
+    public InputField field;
+    public InputNumericFrame frame;
+
+    void Awake()
+    {
+        field.onEndEdit.AddListener(_ => frame.OnEdited(false));
     }
 }
