@@ -77,10 +77,12 @@ public class PriorityControl : MonoBehaviour
         if (holdRow >= 0 && IsInnerPriorityControl(position))
         {
             int row = RowAt(position);
-            if (row != holdRow)
+            // The held row shows the input whose priority equals the row index (none when the
+            // stored priorities are not 0..3 each once).
+            int input = Array.IndexOf(priorities, holdRow);
+            if (row != holdRow && input >= 0)
             {
-                // The held row shows the input whose priority equals the row index.
-                priorities = Swap(priorities, Array.IndexOf(priorities, holdRow), row);
+                priorities = Swap(priorities, input, row);
 
                 Dictionary<string, string> store = DataStore.GetInstance().Data;
                 string[] ids = PriorityIDs();
