@@ -69,7 +69,9 @@ public static class MainScene
         var tabButtonList = new Button[pageNames.Length];
         for (int i = 0; i < pageNames.Length; i++)
         {
-            pages[i] = Hidden(SceneUtil.Child<Image>(panel, pageNames[i]).gameObject);
+            // Active at load, as in the scene: their scripts start with it, then the first
+            // MainTabController.Update shows the layout tab alone.
+            pages[i] = SceneUtil.Child<Image>(panel, pageNames[i]).gameObject;
             Label(pages[i].transform, "Title", pageNames[i]);
             tabButtonList[i] = Btn(tabButtons, "TabButton" + i);
             tabButtonBgs[i] = Bg(tabButtonList[i].transform);

@@ -192,19 +192,27 @@ public static class Program
 
     /// <summary>
     /// Calls a public method with no argument, or with one int, float, bool or string parsed from
-    /// argument, as a button's static argument.
+    /// argument, as a button's static argument; without one, an event-data parameter gets null
+    /// (Button OnPointerClick).
     /// </summary>
     static void Call(object target, string methodName, string argument)
     {
         var methods = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .Where(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
+            .Where(m => m.Name == methodName && m.GetParameters().Length <= 1)
+            .OrderBy(m => m.GetParameters().Length);
         foreach (MethodInfo method in methods)
         {
             if (argument == null)
             {
-                method.Invoke(target, null);
-                return;
+                var parameters = method.GetParameters();
+                if (parameters.Length == 0 || typeof(UnityEngine.EventSystems.BaseEventData).IsAssignableFrom(parameters[0].ParameterType))
+                {
+                    method.Invoke(target, new object[parameters.Length]);
+                    return;
+                }
+                continue;
             }
+            if (method.GetParameters().Length == 0) continue;
             object value;
             if (TryParse(argument, method.GetParameters()[0].ParameterType, out value))
             {

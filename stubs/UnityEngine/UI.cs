@@ -76,6 +76,12 @@ namespace UnityEngine.UI
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick => m_OnClick;
+
+        /// <summary>A click: onClick runs when the button is active and interactable.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && interactable) m_OnClick.Invoke();
+        }
     }
 
     public class Toggle : Selectable
