@@ -483,13 +483,13 @@ public class HevConnect
 	private void OnReceiveCallback(IAsyncResult ar)
 	{
 		lock (loadProgressLock) {
-			// The next receive is started before parsing, so data keeps arriving. This happens
-			// under the lock, which serializes it with parsing.
+			// The text is taken before the next receive refills the buffer from its start; that
+			// receive is started before parsing, so data keeps arriving.
 			int n = connect.EndReceive(ar);
+			var text = Encoding.ASCII.GetString (receiveBuffer, 0, n);
 			connect.BeginReceive();
 			if (n <= 0) return;
 
-			var text = Encoding.ASCII.GetString (receiveBuffer, 0, n);
 			receiveTextBuffer += text;
 
 			while (true)

@@ -47,10 +47,13 @@ public class WrappedSocket: ConnectWrapper {
         IPEndPoint ipEndPoint = new IPEndPoint(IPAddress.Parse(ipAddress), port);
         // Blocks the caller up to 5000 ms; on timeout the socket is closed and the message is set,
         // but no exception is thrown.
-        if (!socket.BeginConnect(ipEndPoint, new AsyncCallback(OnConnected), null).AsyncWaitHandle.WaitOne(5000, false)) {
+        IAsyncResult result = socket.BeginConnect(ipEndPoint, new AsyncCallback(OnConnected), null);
+        if (!result.AsyncWaitHandle.WaitOne(5000, false)) {
             Destroy();
             HevConnect.GetInstance().connectErrorMessage = "ソケット通信がタイムアウトしました";
         }
+        // Mono completes a datagram connect at once and never calls back: the handler runs on the pool.
+        else if (result.CompletedSynchronously && protocolType != ProtocolType.Tcp) ThreadPool.QueueUserWorkItem(_ => OnConnected(result));
     }
 
     public override void EndConnect(IAsyncResult ar) {

@@ -1,0 +1,99 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// The start (Player.exe with clicks on standard input): the scene it builds, its console, the quit
+/// at the end of input, the debug scene.
+/// </summary>
+[Collection("App")]
+public class StartTests
+{
+    // Version and not-connected label at the start; a click by path, typing, a failing line that
+    // prints an error while the next lines still run; a typed command reaches the device.
+    [Fact]
+    public void StartsNotConnectedAndRunsConsoleLines()
+    {
+        using (var device = new Device())
+        {
+            var output = Player.Run(device,
+                "show Canvas/MainUI/VersionText",
+                "show Canvas/MainUI/NotConnectedMessageLabel",
+                "Nowhere GameObject SetActive false",
+                "Main MainManager Connect",
+                "wait 0.5",
+                "show Canvas/MainUI/NormalMessageLabel",
+                "type Canvas/MainUI/CommandInputField #p2Ab+0042",
+                "Main MainManager SendCommand",
+                "wait 0.5",
+                "show Canvas/MainUI/CommandInputField");
+
+            Assert.Contains(" Ver.", Player.Shown(output, "Canvas/MainUI/VersionText"));
+            Assert.Equal("active=True text=未接続", Player.Shown(output, "Canvas/MainUI/NotConnectedMessageLabel"));
+            Assert.Contains(output, line => line.StartsWith("error: Nowhere GameObject SetActive false"));
+            Assert.StartsWith("active=True", Player.Shown(output, "Canvas/MainUI/NormalMessageLabel"));
+            Assert.Equal("+0042", device.Value("p2Ab"));
+            Assert.StartsWith("active=True text= ", Player.Shown(output, "Canvas/MainUI/CommandInputField"));
+        }
+    }
+
+    // The end of input quits: MainManager.OnDestroy saves the settings typed on the settings page.
+    [Fact]
+    public void EndOfInputQuitsAndSavesUserConfig()
+    {
+        using (var device = new Device())
+        {
+            var ipAddress = Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'");
+            try
+            {
+                Player.Run(device,
+                    "Canvas/MainTabController MainTabController ActiveMainTab 7",
+                    "Canvas/MainTabController MainTabController TabChangeConfirmResult true",
+                    "type Canvas/Panel/NetSetBackUpPanel/TcpIpDiv/IpAddressInputField 127.0.0.9",
+                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager OnEndIPAddressEdit");
+
+                Assert.Equal("127.0.0.9", Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'"));
+            }
+            finally
+            {
+                Player.Sql("UPDATE userConfig SET value=? WHERE name='ipAddress'", ipAddress);
+            }
+        }
+    }
+
+    // mouse: a click outside the open option popup closes it.
+    [Fact]
+    public void MouseClickOutsidePopupClosesIt()
+    {
+        using (var device = new Device())
+        {
+            var output = Player.Run(device,
+                "Canvas/HevOptionPopup HevOptionPopup ActiveByID p1Ab",
+                "wait 0.2",
+                "show Canvas/HevOptionPopup",
+                "mouse 10 10 down",
+                "wait 0.2",
+                "mouse 10 10 up",
+                "show Canvas/HevOptionPopup");
+
+            var shown = output.Where(line => line.StartsWith("show Canvas/HevOptionPopup: ")).ToArray();
+            Assert.Equal(2, shown.Length);
+            Assert.Contains("active=True", shown[0]);
+            Assert.Contains("active=False", shown[1]);
+        }
+    }
+
+    // The argument test builds the debug scene: TestManage's connect button says not connected.
+    [Fact]
+    public void TestArgumentBuildsDebugScene()
+    {
+        using (var device = new Device())
+        {
+            var output = Player.RunDebugScene(device,
+                "show Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text",
+                "show Canvas/TestTreeView");
+
+            Assert.Equal("active=True text=未接続", Player.Shown(output, "Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text"));
+            Assert.StartsWith("active=True", Player.Shown(output, "Canvas/TestTreeView"));
+        }
+    }
+}
