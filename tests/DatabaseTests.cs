@@ -59,9 +59,9 @@ public class DatabaseTests
                     "Main MainManager Disconnect",
                     "wait 0.3",
                     "Canvas/MainTabController MainTabController MainTabChangeProcess 7",
-                    "type " + IpField + " 192.168.7.7",
+                    "type " + IpField + " 127.0.0.7",
                     "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager OnEndIPAddressEdit");
-                Assert.Equal("192.168.7.7", Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'"));
+                Assert.Equal("127.0.0.7", Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'"));
                 Assert.NotNull(Player.Sql("SELECT rowid FROM log WHERE type=0 AND message=?", "#p8dV00000"));
 
                 var output = Player.Run(device,
@@ -76,7 +76,7 @@ public class DatabaseTests
                 Assert.Contains("#p8dV00000", Player.Shown(output, "Canvas/LogHistoryPanel/TextSendLog"));
                 Assert.Contains(" RX #p8Dv+", Player.Shown(output, "Canvas/LogHistoryPanel/TextFormattedLog"));
                 Assert.Contains(" TX #p8dV00000", Player.Shown(output, "Canvas/LogHistoryPanel/TextFormattedLog"));
-                Assert.Equal("active=True text=192.168.7.7 interactable=True", Player.Shown(output, IpField));
+                Assert.Equal("active=True text=127.0.0.7 interactable=True", Player.Shown(output, IpField));
             }
             finally
             {

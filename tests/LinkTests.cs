@@ -59,30 +59,6 @@ public class LinkTests
         }
     }
 
-    // The first alarm poll goes out on the first connected frame; its answer shows the alarm
-    // (it was lost when the next receive refilled the buffer before the answer was read).
-    [Fact]
-    public void FanAlarmShownAfterConnect()
-    {
-        using (var device = new Device())
-        {
-            device.Console("fan 1");
-            Until(() => device.Ask("#o0kC00000") == "#o0kC+0001");
-            var output = Player.Run(device,
-                "Main MainManager Connect",
-                "wait 1",
-                "show Canvas/MainUI/FanAlermLabel",
-                "show Canvas/MainUI/TemperatureAlermLabel",
-                "show Canvas/MainUI/AlermNotificationImage",
-                "show Canvas/MainUI/NormalMessageLabel");
-
-            Assert.StartsWith("active=True", Player.Shown(output, "Canvas/MainUI/FanAlermLabel"));
-            Assert.StartsWith("active=False", Player.Shown(output, "Canvas/MainUI/TemperatureAlermLabel"));
-            Assert.StartsWith("active=True", Player.Shown(output, "Canvas/MainUI/AlermNotificationImage"));
-            Assert.StartsWith("active=False", Player.Shown(output, "Canvas/MainUI/NormalMessageLabel"));
-        }
-    }
-
     [Fact]
     public void LoadAllPatternsReadsDeviceValues()
     {

@@ -90,31 +90,30 @@ public class ProjectClassTests
         }
     }
 
-    // An alarm raised on the device shows in the logger's text with the time it was seen and as the
-    // main UI's label. The first poll right after connecting can lose its reply (see the report on
-    // HevConnect.OnReceiveCallback), so the alarm is also asked for by the command field.
+    // An alarm raised on the device shows, from the poll that follows the connect, in the logger's
+    // text with the time it was seen and as the main UI's label.
     [Theory]
-    [InlineData("fan 1", "#o0kC00000", "HevLogger/FanAlermText", "Canvas/MainUI/FanAlermLabel", "ファン異常 最終検知: ")]
-    [InlineData("temp 1", "#o0kD00000", "HevLogger/TemperatureAlermText", "Canvas/MainUI/TemperatureAlermLabel", "温度異常 最終検知: ")]
-    public void DeviceAlarmShowsInLoggerWithTimeAndInMainUi(string alarm, string ask, string loggerText, string label, string prefix)
+    [InlineData("fan 1", "HevLogger/FanAlermText", "Canvas/MainUI/FanAlermLabel", "ファン異常 最終検知: ")]
+    [InlineData("temp 1", "HevLogger/TemperatureAlermText", "Canvas/MainUI/TemperatureAlermLabel", "温度異常 最終検知: ")]
+    public void DeviceAlarmShowsInLoggerWithTimeAndInMainUi(string alarm, string loggerText, string label, string prefix)
     {
         using (var device = new Device())
         {
             device.Console(alarm);
+            AppScene.Until(() => device.Ask(alarm == "fan 1" ? "#o0kC00000" : "#o0kD00000").EndsWith("+0001"));
             var output = Player.Run(device,
                 "Main MainManager Connect",
                 "wait 1",
-                "type Canvas/MainUI/CommandInputField " + ask,
-                "Main MainManager SendCommand",
-                "wait 0.5",
                 "show " + loggerText,
-                "show " + label);
+                "show " + label,
+                "show Canvas/MainUI/NormalMessageLabel");
 
             string shown = Player.Shown(output, loggerText);
             Assert.StartsWith("active=True text=" + prefix, shown);
             var seen = DateTime.ParseExact(shown.Substring(("active=True text=" + prefix).Length), "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
             Assert.InRange((DateTime.Now - seen).TotalSeconds, 0, 60);
             Assert.StartsWith("active=True", Player.Shown(output, label));
+            Assert.StartsWith("active=False", Player.Shown(output, "Canvas/MainUI/NormalMessageLabel"));
         }
     }
 

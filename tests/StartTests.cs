@@ -36,30 +36,6 @@ public class StartTests
         }
     }
 
-    // The end of input quits: MainManager.OnDestroy saves the settings typed on the settings page.
-    [Fact]
-    public void EndOfInputQuitsAndSavesUserConfig()
-    {
-        using (var device = new Device())
-        {
-            var ipAddress = Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'");
-            try
-            {
-                Player.Run(device,
-                    "Canvas/MainTabController MainTabController ActiveMainTab 7",
-                    "Canvas/MainTabController MainTabController TabChangeConfirmResult true",
-                    "type Canvas/Panel/NetSetBackUpPanel/TcpIpDiv/IpAddressInputField 127.0.0.9",
-                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager OnEndIPAddressEdit");
-
-                Assert.Equal("127.0.0.9", Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'"));
-            }
-            finally
-            {
-                Player.Sql("UPDATE userConfig SET value=? WHERE name='ipAddress'", ipAddress);
-            }
-        }
-    }
-
     // mouse: a click outside the open option popup closes it.
     [Fact]
     public void MouseClickOutsidePopupClosesIt()
