@@ -58,7 +58,8 @@ public class StartTests
         }
     }
 
-    // The argument test builds the debug scene: TestManage's connect button says not connected.
+    // The argument test builds the debug scene: TestManage's connect button says not connected,
+    // and TimerTest's buttons, wired by its own Awake, count.
     [Fact]
     public void TestArgumentBuildsDebugScene()
     {
@@ -66,10 +67,18 @@ public class StartTests
         {
             var output = Player.RunDebugScene(device,
                 "show Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text",
-                "show Canvas/TestTreeView");
+                "show Canvas/TestTreeView",
+                "Canvas/TimerTest/StartButton Button OnPointerClick",
+                "wait 1.5",
+                "show Canvas/TimerTest/CountText",
+                "Canvas/TimerTest/StopButton Button OnPointerClick",
+                "Canvas/TimerTest/CountUpButton Button OnPointerClick",
+                "show Canvas/TimerTest/CountText");
 
             Assert.Equal("active=True text=未接続", Player.Shown(output, "Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text"));
             Assert.StartsWith("active=True", Player.Shown(output, "Canvas/TestTreeView"));
+            Assert.Contains("show Canvas/TimerTest/CountText: active=True text=0002", output);
+            Assert.Equal("active=True text=0001", Player.Shown(output, "Canvas/TimerTest/CountText"));
         }
     }
 }

@@ -15,17 +15,13 @@ namespace UnityEngine.Events
         readonly List<Delegate> listeners = new List<Delegate>();
 
         protected void Add(Delegate listener) => listeners.Add(listener);
-        protected void Remove(Delegate listener) => listeners.Remove(listener);
         protected Delegate[] Listeners => listeners.ToArray();
-
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -37,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
