@@ -365,16 +365,6 @@ namespace UnityEngine
         /// <summary>As on quitting: OnDestroy on every live component; the scene is then empty.</summary>
         public static void Quit() => Scene.Clear();
 
-        /// <summary>For tests: destroys every scene object at once and forgets prefabs, quit request and mouse state.</summary>
-        public static void Reset()
-        {
-            Scene.Clear();
-            Resources.prefabs.Clear();
-            QuitRequested = false;
-            Input.Reset();
-            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
-        }
-
         public static void MouseMove(float x, float y) => Input.mousePosition = new Vector3(x, y, 0);
         public static void MouseDown() => Input.Press(true);
         public static void MouseUp() => Input.Press(false);

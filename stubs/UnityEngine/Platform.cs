@@ -70,13 +70,6 @@ namespace UnityEngine
         }
 
         internal static void EndFrame() { down = false; up = false; }
-
-        internal static void Reset()
-        {
-            held = down = up = false;
-            mousePosition = Vector3.zero;
-            imeCompositionMode = IMECompositionMode.Auto;
-        }
     }
 
     public static class Time
