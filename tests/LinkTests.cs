@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -48,7 +46,7 @@ public class LinkTests
                 var shown = output.Where(line => line.StartsWith("show Canvas/MainUI/NormalMessageLabel: ")).ToArray();
                 Assert.Equal(times, shown.Length);
                 Assert.All(shown, line => Assert.Contains("active=True", line));
-                Until(() => device.Received.Count(line => line == "#o0dB00000") >= times);
+                AppScene.Until(() => device.Received.Count(line => line == "#o0dB00000") >= times, 5);
                 Assert.Equal(times, device.Received.Count(line => line == "#o0dA00000"));
                 Assert.Equal(times, device.Received.Count(line => line == "#o0dB00000"));
             }
@@ -250,12 +248,5 @@ public class LinkTests
                 Player.Sql("UPDATE userConfig SET value=? WHERE name='serialPort'", serialPort);
             }
         }
-    }
-
-    /// <summary>Waits up to 5 s for what another process reports.</summary>
-    static void Until(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 5) Thread.Sleep(50);
     }
 }
