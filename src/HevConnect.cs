@@ -156,6 +156,12 @@ public class HevConnect
 			if (flagRequestAllResultDoShow)
 			{
 				flagRequestAllResultDoShow = false;
+				// The layout editor wrote its old geometry over the loaded values of its pattern.
+				GameObject testUIControl = GameObject.Find("TestUIControl");
+				if (testUIControl != null)
+				{
+					testUIControl.GetComponent<TestUIControl>().ReloadPattern();
+				}
 				progressFrame.ShowResult("一括取得が完了しました");
 			}
 			if (flagRequestDirectMemoryResultDoShow)

@@ -182,9 +182,17 @@ public class HevSequencer : MonoBehaviour
         HevConnect.GetInstance().ChangePattern(NowPattern());
     }
 
-    // 有効状態をDBに保存
+    // 有効状態をDBに保存。The manager refills its list with new objects, so its entry for this
+    // sequence is kept in step too: the manager saves that list.
     void SaveIsActive(bool active)
     {
+        foreach (SequenceData data in parentScript.sequenceSetManager.sequenceDatas)
+        {
+            if (data.SequenceId == sequenceData.SequenceId)
+            {
+                data.IsActive = active;
+            }
+        }
         MyDatabase.GetInstance().db.ExecuteNonQuery(
             "UPDATE sequenceData SET isActive=? WHERE id=?",
             Convert.ToInt32(active), sequenceData.SequenceId);

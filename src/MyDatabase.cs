@@ -196,6 +196,7 @@ public class MyDatabase {
             Rep ("isSocket", userConfig.isSocket ? "1" : "0", false) +
             Rep ("backupDataPath", userConfig.backupDataPath, true)
         );
+        db.ExecuteNonQuery ("REPLACE INTO userConfig( name , value ) VALUES('isDarkMode', ?)", MainManager.isDarkMode ? "1" : "0");
     }
 
     // 端末値とフィールド値を相互変換

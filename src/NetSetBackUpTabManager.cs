@@ -86,6 +86,8 @@ public class NetSetBackUpTabManager : MonoBehaviour
         if (flagDirectMemoryRequest && HevConnect.GetInstance().RequestDirectMemoryProgress < 0)
         {
             flagDirectMemoryRequest = false;
+            // The table is saved first: HevConnect.Update may not have saved the last reply yet.
+            MyDatabase.GetInstance().SaveDirectMemory();
             // テキスト保存
             MyDatabase.GetInstance().OutputDirectMemory(directMemorySavePath);
         }

@@ -351,10 +351,14 @@ public class SequenceSetManager : MonoBehaviour {
         if (patternIndexCount < patternIndex.Length) {
             string durationString = DurationValidation(
                 durHourInputField.text, durMinuteInputField.text, durSecondInputField.text);
-            // The dropdown is zero-based and pattern numbers start at 1, hence the + 1. The
-            // counter becomes the pattern's Order, which RemovePatternObject matches against.
+            // The dropdown is zero-based and pattern numbers start at 1, hence the + 1. The Order,
+            // which RemovePatternObject matches against, is one above every Order in the list.
+            int order = 0;
+            foreach (PatternData patternData in patternDatas) {
+                order = Math.Max(order, patternData.Order + 1);
+            }
             PatternData pattern = new PatternData(
-                patternObjectIdCounter, patternDropdown.value + 1, durationString);
+                order, patternDropdown.value + 1, durationString);
             patternDatas.Add(pattern);
         }
         ReDrawPatternObjects(); //新しく描画

@@ -252,6 +252,8 @@ public class TestUIControl:MonoBehaviour{
 
 		// 最後保存したときとの状態の差分を送る
 		if(priorityControl.ResetLastSavedFlag){
+			// HevMessage reads the data, which holds the edits until the windows' next Update.
+			DataStore.GetInstance().EditCancel(currentPatternID);
 			for(int i=0;i<controlTargetScripts.Length;i++){
 				controlTargetScripts[i].MoveLastSaved(false);
 				if(hevConnect.IsConnect){
@@ -288,5 +290,16 @@ public class TestUIControl:MonoBehaviour{
 		}
 		transform.Find("CanvasSortChanger").Find("PriorityControl").GetComponent<PriorityControl>()
 			.ResetFromDataStore(patternID,controlTargetScripts.Select(script=>script.BackgroundColor).ToArray());
+	}
+
+	/// <summary>
+	/// Puts the shown pattern back to its stored values and reloads the windows from them.
+	/// Nothing is shown before the first ResetPattern.
+	/// </summary>
+	public void ReloadPattern(){
+		if(currentPatternID > 0){
+			DataStore.GetInstance().EditCancel(currentPatternID);
+			ResetPattern(currentPatternID);
+		}
 	}
 }

@@ -41,8 +41,8 @@ public class DatabaseTests
         Assert.Equal("active=True text=AUTO", Player.Shown(output, Fields + "Field_z/FieldText"));
     }
 
-    // Sent lines go to the log table and the edited IP address to userConfig when the app quits;
-    // the next start shows both.
+    // Sent lines go to the log table, the edited IP address and the light theme to userConfig when
+    // the app quits; the next start shows them.
     [Fact]
     public void LogsAndSettingsAreReadAtNextStart()
     {
@@ -60,8 +60,10 @@ public class DatabaseTests
                     "wait 0.3",
                     "Canvas/MainTabController MainTabController MainTabChangeProcess 7",
                     "type " + IpField + " 127.0.0.7",
-                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager OnEndIPAddressEdit");
+                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager OnEndIPAddressEdit",
+                    "Main MainManager ChangeDarkMode false");
                 Assert.Equal("127.0.0.7", Player.Sql("SELECT value FROM userConfig WHERE name='ipAddress'"));
+                Assert.Equal("0", Player.Sql("SELECT value FROM userConfig WHERE name='isDarkMode'"));
                 Assert.NotNull(Player.Sql("SELECT rowid FROM log WHERE type=0 AND message=?", "#p8dV00000"));
 
                 var output = Player.Run(device,
@@ -71,16 +73,19 @@ public class DatabaseTests
                     "show Canvas/LogHistoryPanel/TextFormattedLog",
                     "Canvas/MainTabController MainTabController MainTabChangeProcess 7",
                     "wait 0.3",
-                    "show " + IpField);
+                    "show " + IpField,
+                    "show Canvas/Panel/NetSetBackUpPanel/DarkModeOffButton/Bg");
 
                 Assert.Contains("#p8dV00000", Player.Shown(output, "Canvas/LogHistoryPanel/TextSendLog"));
                 Assert.Contains(" RX #p8Dv+", Player.Shown(output, "Canvas/LogHistoryPanel/TextFormattedLog"));
                 Assert.Contains(" TX #p8dV00000", Player.Shown(output, "Canvas/LogHistoryPanel/TextFormattedLog"));
                 Assert.Equal("active=True text=127.0.0.7 interactable=True", Player.Shown(output, IpField));
+                Assert.Equal("active=True", Player.Shown(output, "Canvas/Panel/NetSetBackUpPanel/DarkModeOffButton/Bg"));
             }
             finally
             {
                 Player.Sql("UPDATE userConfig SET value='127.0.0.1' WHERE name='ipAddress'");
+                Player.Sql("UPDATE userConfig SET value='1' WHERE name='isDarkMode'");
             }
         }
     }

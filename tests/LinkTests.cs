@@ -57,9 +57,14 @@ public class LinkTests
         }
     }
 
+    // The layout editor's pattern too: its windows are reloaded from the values read, not written
+    // over them, and nothing counts as edited.
     [Fact]
     public void LoadAllPatternsReadsDeviceValues()
     {
+        HevOptionPopup.GetInstance().SetActive(false);
+        AppScene.Get<TestUIControl>("Canvas/LayoutUIControl/TestUIControl").ResetPattern(1);
+        app.Device.Ask("#p1Ab+0400");
         app.Device.Ask("#p5Ab+0123");
         app.Device.Ask("#i3Fa+0002");
         var result = AppScene.Get<UnityEngine.UI.Text>("Canvas/ProgressFrame/CanvasSortChanger/TextResult");
@@ -71,7 +76,49 @@ public class LinkTests
         Assert.Equal(-1f, HevConnect.GetInstance().RequestAllProgress);
         Assert.Equal("+0123", DataStore.GetInstance().Data["p5Ab"]);
         Assert.Equal("+0002", DataStore.GetInstance().Data["i3Fa"]);
+        AppScene.Frames(0.2);
+        Assert.Equal("+0400", DataStore.GetInstance().Data["p1Ab"]);
+        Assert.False(DataStore.GetInstance().IsEditing(1));
         AppScene.Get<ProgressFrame>("Canvas/ProgressFrame").OnClose();
+    }
+
+    // Factory reset puts the device back to its defaults, the app's defaultValue table.
+    [Fact]
+    public void FactoryResetPutsDeviceBackToDefaults()
+    {
+        app.Device.Ask("#p3Cc+0123");
+        int mark = app.Device.Received.Length;
+        AppScene.Get<NetSetBackUpTabManager>("Canvas/NetSetBackUpTabManager").CallFactoryReset();
+        AppScene.Until(() => app.Device.Received.Skip(mark).Contains("#o0Ha+0001"));
+        Assert.Equal("+0250", app.Device.Value("p3Cc"));
+        Assert.Equal("INPUT2".PadRight(32), app.Device.Value("i2Fc"));
+    }
+
+    // Backup save writes the memory just read, also when its last reply is handled after this
+    // frame's HevConnect.Update, which saves the table: MainManager, which runs it, is held here.
+    [Fact]
+    public void BackupSaveWritesMemoryJustRead()
+    {
+        string line = "#m1Mw+0003" + Guid.NewGuid().ToString("N").ToUpper();
+        app.Device.Ask(line);
+        string saved = Path.Combine(Path.GetTempPath(), "backup-" + Guid.NewGuid().ToString("N") + ".txt");
+        var input = Console.In;
+        try
+        {
+            app.Main.enabled = false;
+            Console.SetIn(new StringReader(saved + "\n"));
+            AppScene.Get<NetSetBackUpTabManager>("Canvas/NetSetBackUpTabManager").CallBackupSave();
+            AppScene.Until(() => File.Exists(saved));
+            Assert.Equal(line, File.ReadAllLines(saved)[3]);
+        }
+        finally
+        {
+            app.Main.enabled = true;
+            Console.SetIn(input);
+            File.Delete(saved);
+            UnityEngine.Host.RunFrame();
+            AppScene.Get<ProgressFrame>("Canvas/ProgressFrame").OnClose();
+        }
     }
 
     [Fact]
@@ -147,7 +194,7 @@ public class LinkTests
                 "wait 0.5");
 
             Assert.Equal("CAMERA A".PadRight(32), device.Value("i4Fc"));
-            Assert.Equal("+0000", device.Value("p2Ab"));
+            Assert.Equal("-0250", device.Value("p2Ab"));
             for (int i = 1; i <= 8; i++) Assert.Contains("#p" + i + "Ec+0001", device.Received);
         }
     }
@@ -165,6 +212,8 @@ public class LinkTests
         {
             using (var device = new Device())
             {
+                // Memory that differs from the database's rows.
+                device.Ask(restoreLines[5]);
                 var output = Player.Run(device,
                     "Main MainManager Connect",
                     "wait 0.5",
@@ -181,7 +230,7 @@ public class LinkTests
                 var results = output.Where(line => line.StartsWith("show Canvas/ProgressFrame/CanvasSortChanger/TextResult: ")).ToArray();
                 Assert.Equal(2, results.Length);
                 Assert.EndsWith("text=ダイレクトメモリの取得が完了しました", results[0]);
-                Assert.Equal(Enumerable.Range(0, 16).Select(i => "#m1Mw+" + i.ToString("X4") + new string('0', 32)), File.ReadAllLines(saved));
+                Assert.Equal(Enumerable.Range(0, 16).Select(i => i == 5 ? restoreLines[5] : "#m1Mw+" + i.ToString("X4") + new string('0', 32)), File.ReadAllLines(saved));
 
                 Assert.EndsWith("text=ダイレクトメモリの送信が完了しました\\n本体を再起動します", results[1]);
                 Assert.StartsWith("active=True", Player.Shown(output, "Canvas/MainUI/NotConnectedMessageLabel"));

@@ -163,6 +163,62 @@ public class SequencerTests
         }
     }
 
+    // After the popup is hidden and opened again, the new pattern's row is the one deleted.
+    [Fact]
+    public void DeletingNewPatternAfterReopeningKeepsStoredOnes()
+    {
+        ShowSequenceTab();
+        SequenceObjectScript row = null;
+        try
+        {
+            row = Make(false, null, 3, 10, 7, 10);
+            var screen = Screen;
+            row.ClickAction();
+            screen.EditSequence();
+            screen.patternDropdown.value = 5;
+            screen.AddNewPattern();
+            Host.RunFrame();
+            screen.patternScrollContentParent.GetComponentsInChildren<PatternObjectScript>().Last().ClickAction();
+            screen.RemovePatternObject();
+            screen.UpdateSequenceData();
+            screen.HideSequenceSetPopup();
+
+            var stored = screen.CreateSequenceData().Single(s => s.SequenceId == row.GetSequenceData().SequenceId);
+            Assert.Equal(new[] { 3, 7 }, stored.PatternDatas.Select(p => p.PatternNumber).ToArray());
+        }
+        finally
+        {
+            Remove(row);
+            ShowSequenceTab(0);
+        }
+    }
+
+    // Saving another sequence while one plays keeps the playing one stored as active.
+    [Fact]
+    public void SavingAnotherSequenceKeepsPlayingOneActive()
+    {
+        ShowSequenceTab();
+        SequenceObjectScript playing = null, other = null;
+        try
+        {
+            playing = Make(true, null, 2, 30);
+            other = Make(false, null, 3, 30);
+            playing.ClickAction();
+            Screen.SequenceStart();
+            other.ClickAction();
+            Screen.EditSequence();
+            Screen.UpdateSequenceData();
+            Screen.HideSequenceSetPopup();
+
+            Assert.Equal(1L, Player.Sql("SELECT isActive FROM sequenceData WHERE id=?", playing.GetSequenceData().SequenceId));
+        }
+        finally
+        {
+            Remove(playing, other);
+            ShowSequenceTab(0);
+        }
+    }
+
     // Previous from the first pattern and next from the last wrap only with repeat; each step sends
     // its pattern at once.
     [Theory]

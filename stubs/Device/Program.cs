@@ -1,6 +1,7 @@
 // Stand-in for the video device, used to run the app here: it speaks the device's text protocol
 // on 127.0.0.1 over TCP and UDP on one port and keeps the device's state while it runs.
 // Usage: mono Device.exe [port]   (port defaults to 10001; stdin: "fan 1|0", "temp 1|0")
+// Its factory values are the app's defaults: table defaultValue of the tree.db built beside it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Mono.Data.Sqlite;
 
 public static class Program
 {
@@ -17,6 +19,8 @@ public static class Program
     // Current values and stored pattern values by set-form key; a missing key has its default.
     private static Dictionary<string, string> values = new Dictionary<string, string>();
     private static Dictionary<string, string> stored = new Dictionary<string, string>();
+    // Factory values by set-form key, read once at start.
+    private static Dictionary<string, string> defaults = new Dictionary<string, string>();
     // Memory lines by 4-digit hex address: 32 hex digits each.
     private static SortedDictionary<string, string> memory = new SortedDictionary<string, string>();
     private static int input = 1;
@@ -27,6 +31,14 @@ public static class Program
     public static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 10001;
+        string database = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets", "database", "tree.db");
+        using (var connection = new SqliteConnection("Data Source=" + database))
+        using (var command = new SqliteCommand("SELECT id, value FROM defaultValue", connection)) {
+            connection.Open();
+            using (var reader = command.ExecuteReader()) {
+                while (reader.Read()) defaults[reader.GetString(0)] = reader.GetString(1);
+            }
+        }
         for (int i = 0; i < 16; i++) {
             memory[i.ToString("X4")] = new string('0', 32);
         }
@@ -191,7 +203,7 @@ public static class Program
     private static string Value(string key)
     {
         string value;
-        if (values.TryGetValue(key, out value)) return value;
+        if (values.TryGetValue(key, out value) || defaults.TryGetValue(key, out value)) return value;
         return key[0] == 'i' && key.Substring(2) == "Fc" ? new string(' ', 32) : "+0000";
     }
 
