@@ -185,7 +185,7 @@ public class HevConnect
 				{
 					lastCheckPatternDatetime = DateTime.Now;
 
-					Send("#o0Db+000" + hopePattern);
+					Send("#o0Db+" + hopePattern.ToString("0000"));
 					Send("#o0dB00000");
 				}
 			}
@@ -378,7 +378,7 @@ public class HevConnect
 		hopePattern = patternID;
 		lastCheckPatternDatetime = DateTime.Now;
 
-		Send("#o0Db+000"+patternID);
+		Send("#o0Db+"+patternID.ToString("0000"));
 	}
 
 	public void ResetPattern(int patternID)

@@ -728,6 +728,7 @@ public class SequenceSetManager : MonoBehaviour {
             remainSequences[i].UpdateColumn();
 
             remainSequences[i].gameObject.name = "SequenceColumnObject " + sequencerIndexCount;
+            remainSequences[i].sequenceObjectId = sequencerIndexCount.ToString();
         }
     }
 

@@ -47,6 +47,8 @@ public class SequencerTests
         AppScene.Until(() => row.sequencer != null);
         row.ClickAction();
         screen.EditSequence();
+        // The pattern dropdown gets patterns 9 to 63 in its first frame (PsDropDownSetUp).
+        Host.RunFrame();
         for (int i = 0; i < patternAndSeconds.Length; i += 2)
         {
             screen.patternDropdown.value = patternAndSeconds[i] - 1;
@@ -215,6 +217,33 @@ public class SequencerTests
         finally
         {
             Remove(playing, other);
+            ShowSequenceTab(0);
+        }
+    }
+
+    // After the middle of three rows is deleted, the row now second shows its new number in the
+    // index text when started, and its pattern 12 goes out as a sign and four digits.
+    [Fact]
+    public void RowRenumberedByDeleteShowsNewIndexAndSendsTwoDigitPattern()
+    {
+        ShowSequenceTab();
+        var rows = new SequenceObjectScript[3];
+        try
+        {
+            for (int i = 0; i < rows.Length; i++) rows[i] = Make(false, null, 12, 30);
+            Remove(rows[1]);
+            rows[1] = null;
+            int mark = app.Device.Received.Length;
+            rows[2].ClickAction();
+            Screen.SequenceStart();
+
+            AppScene.Until(() => Shown("NowPatternText") == "12");
+            Assert.Equal(rows[2].transform.Find("NumberDiv/Text").GetComponent<Text>().text + "-A", Shown("NowIndexText"));
+            AppScene.Until(() => app.Device.Received.Skip(mark).Contains("#o0Db+0012"));
+        }
+        finally
+        {
+            Remove(rows);
             ShowSequenceTab(0);
         }
     }
