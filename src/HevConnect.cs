@@ -185,7 +185,7 @@ public class HevConnect
 				{
 					lastCheckPatternDatetime = DateTime.Now;
 
-					Send("#o0Db+" + hopePattern.ToString("0000"));
+					Send("#o0Db" + HevData.IntBodyFormated(hopePattern));
 					Send("#o0dB00000");
 				}
 			}
@@ -378,7 +378,7 @@ public class HevConnect
 		hopePattern = patternID;
 		lastCheckPatternDatetime = DateTime.Now;
 
-		Send("#o0Db+"+patternID.ToString("0000"));
+		Send("#o0Db"+HevData.IntBodyFormated(patternID));
 	}
 
 	public void ResetPattern(int patternID)
