@@ -400,10 +400,10 @@ public class ControlTarget : MonoBehaviour
     private string ReplacedTitle()
     {
         string textValue = DataStore.GetInstance().Data[HevData.RewriteInputID("i0Fc", inputID)];
-        // Substring requires the title to be at least 32 characters long. Each half is trimmed of
+        // A shorter title is padded with spaces to 32 characters. Each half is trimmed of
         // surrounding whitespace.
-        string textValueUpper = textValue.Substring(0, 16);
-        string textValueLower = textValue.Substring(16, 16);
+        string textValueUpper = textValue.PadRight(32, ' ').Substring(0, 16);
+        string textValueLower = textValue.PadRight(32, ' ').Substring(16, 16);
 
         string trimStrU = Regex.Replace(textValueUpper, @"^\s*([^\s]*)\s*$", "$1");
         string trimStrL = Regex.Replace(textValueLower, @"^\s*([^\s]*)\s*$", "$1");
@@ -433,10 +433,10 @@ public class ControlTarget : MonoBehaviour
     {
         RectTransform titleRectTrans = transform.Find("Canvas").Find("TitleFrame").Find("TextTitle").GetComponent<TextMeshProUGUI>().GetComponent<RectTransform>();
         string titleText = DataStore.GetInstance().Data[HevData.RewriteInputID("i0Fc", inputID)];
-        // The title is treated as two fixed 16-character lines. A space (0x20) is the only
-        // character treated as blank.
-        string textValueUpper = titleText.Substring(0, 16).PadRight(16, ' ');
-        string textValueLower = titleText.Substring(16, 16).PadRight(16, ' ');
+        // The title is treated as two fixed 16-character lines, a shorter one padded with spaces.
+        // A space (0x20) is the only character treated as blank.
+        string textValueUpper = titleText.PadRight(32, ' ').Substring(0, 16);
+        string textValueLower = titleText.PadRight(32, ' ').Substring(16, 16);
 
         int memoryStart = 0;
         int memoryEnd = 0;

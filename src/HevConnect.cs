@@ -114,6 +114,8 @@ public class HevConnect
 
 			DateTime now = DateTime.Now;
 			TimeSpan ts = now - lastAlarmPolling;
+			// The receive thread marks the flags and clears the dictionary under the lock.
+			lock (loadProgressLock)
 			if (requestAllFlags != null)
 			{
 				DateTime now2 = DateTime.Now;
@@ -233,13 +235,13 @@ public class HevConnect
 				flagRequestAllResultDoShow = false;
 				progressFrame.ShowResult("一括取得に失敗しました\nお手数おかけしますが\n再度接続して試行してください");
 			}
-			if (flagRequestDirectMemoryResultDoShow)
+			if (requestDirectMemoryFlags != null || flagRequestDirectMemoryResultDoShow)
 			{
 				requestDirectMemoryFlags = null;
 				flagRequestDirectMemoryResultDoShow = false;
 				progressFrame.ShowResult("ダイレクトメモリの取得に失敗しました\nお手数おかけしますが\n再度接続して試行してください");
 			}
-			if (flagSendDirectMemoryResultDoShow)
+			if (sendDirectMemoryStep >= 0 || flagSendDirectMemoryResultDoShow)
 			{
 				sendDirectMemoryStep = -1;
 				flagSendDirectMemoryResultDoShow = false;
@@ -490,11 +492,12 @@ public class HevConnect
 	{
 		lock (loadProgressLock) {
 			// The text is taken before the next receive refills the buffer from its start; that
-			// receive is started before parsing, so data keeps arriving.
+			// receive is started before parsing, so data keeps arriving. Zero bytes means the link
+			// was closed: no receive follows.
 			int n = connect.EndReceive(ar);
+			if (n <= 0) return;
 			var text = Encoding.ASCII.GetString (receiveBuffer, 0, n);
 			connect.BeginReceive();
-			if (n <= 0) return;
 
 			receiveTextBuffer += text;
 
@@ -606,8 +609,9 @@ public class HevConnect
 				}
 				catch(Exception e)
 				{
+					// A line that can't be parsed is logged and dropped; the lines after it are
+					// still handled.
 					Debug.LogError(e);
-					throw e;
 				}
 				finally
 				{

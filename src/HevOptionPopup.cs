@@ -211,7 +211,8 @@ public class HevOptionPopup : MonoBehaviour
         {
             this.CurrentInput = input;
         }
-        GetComponentInChildren<OptionFrame>().SetCurrent(this.CurrentPattern, this.CurrentInput);
+        // The popup may still be hidden here, so inactive objects are searched too.
+        GetComponentInChildren<OptionFrame>(true).SetCurrent(this.CurrentPattern, this.CurrentInput);
         gameObject.SetActive(flag);
         // The Pattern toggle is only forced on when a pattern was given, and only after activation
         // so the toggle is live.

@@ -156,9 +156,9 @@ public class InputNumericFrame : MonoBehaviour
         float floatValue;
 
         // 数値変換できない場合は最小値を適用
-        if (!float.TryParse(inputField.text, out floatValue))
+        // A special word in the box is read as its number (Value), as the steps read it.
+        if (!float.TryParse(Value, out floatValue))
         {
-            // Also runs for any special word left in the box, replacing it with min.
             inputField.text = min.ToString();
             return;
         }

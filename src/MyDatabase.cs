@@ -151,8 +151,10 @@ public class MyDatabase {
         foreach (var keyValue in data) {
             query += "( '" + Escape (keyValue.Key) + "' , '" + Escape (keyValue.Value) + "' ),";
         }
-        // Same trailing-comma trim as CurrentDataForDefault. The memory needs at least one entry.
-        db.ExecuteQuery (query.Substring (0, query.Length - 1));
+        // Same trailing-comma trim as CurrentDataForDefault. An empty memory has nothing to save.
+        if (data.Count > 0) {
+            db.ExecuteQuery (query.Substring (0, query.Length - 1));
+        }
     }
     // 直接入力メモリのデータベースを取得
     public Dictionary<string, string> GetDirectMemory () {

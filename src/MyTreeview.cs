@@ -15,6 +15,12 @@ public class MyTreeview : MonoBehaviour
     /// </summary>
     public void Apply(TreeItem rootTreeItem)
     {
+        // The rows of an earlier Apply are removed first.
+        if (treeContents != null)
+        {
+            foreach (var treeContent in treeContents)
+                Destroy(treeContent.gameObject);
+        }
         treeContents = new List<TreeContent>();
 
         var parentGameObject = transform.Find("Scroll View/Viewport/Content").gameObject;

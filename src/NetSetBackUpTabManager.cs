@@ -55,9 +55,8 @@ public class NetSetBackUpTabManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // Starts in TCP/UDP mode on every launch, since the saved isSocket flag is not read here
-        // and is overwritten by this call.
-        UseRs232c(false);
+        // Starts in the saved mode: isSocket false is RS-232C.
+        UseRs232c(!DataStore.GetInstance().userConfig.isSocket);
 
         DataStore dataStore = DataStore.GetInstance();
 
@@ -86,6 +85,8 @@ public class NetSetBackUpTabManager : MonoBehaviour
         if (flagDirectMemoryRequest && HevConnect.GetInstance().RequestDirectMemoryProgress < 0)
         {
             flagDirectMemoryRequest = false;
+            // A read ended by a lost link writes no file: the memory was not all read.
+            if (!HevConnect.GetInstance().IsConnect) return;
             // The table is saved first: HevConnect.Update may not have saved the last reply yet.
             MyDatabase.GetInstance().SaveDirectMemory();
             // テキスト保存
@@ -243,9 +244,12 @@ public class NetSetBackUpTabManager : MonoBehaviour
     public void OnEndPortEdit()
     {
         DataStore dataStore = DataStore.GetInstance();
-        // Convert.ToInt32 throws FormatException on empty or non-numeric text and
-        // OverflowException on values outside int range.
-        dataStore.userConfig.port = System.Convert.ToInt32(portInputField.text);
+        // Empty, non-numeric or out-of-range text leaves the saved port as it was.
+        int port;
+        if (int.TryParse(portInputField.text, out port))
+        {
+            dataStore.userConfig.port = port;
+        }
     }
 
     // TCPかUDPの選択
@@ -270,7 +274,12 @@ public class NetSetBackUpTabManager : MonoBehaviour
         DataStore dataStore = DataStore.GetInstance();
 
         dataStore.userConfig.ipAddress = ipAddressInputField.text;
-        dataStore.userConfig.port = System.Convert.ToInt32(portInputField.text);
+        // As in OnEndPortEdit, text that is not a number leaves the saved port as it was.
+        int port;
+        if (int.TryParse(portInputField.text, out port))
+        {
+            dataStore.userConfig.port = port;
+        }
 
         if (protocolDropdown.value == 0)
         {

@@ -280,11 +280,10 @@ public class SequenceSetManager : MonoBehaviour {
                 ret = 0;
             }
         }
-        // The absolute value is not clamped afterwards.
         if (ret < 0) {
             ret = ret * (-1);
         }
-        else if (ret >= 60) {
+        if (ret >= 60) {
             ret = 59;
         }
         durHourInputField.text = ret.ToString("D2");
@@ -305,7 +304,7 @@ public class SequenceSetManager : MonoBehaviour {
         if (ret < 0) {
             ret = ret * (-1);
         }
-        else if (ret >= 60) {
+        if (ret >= 60) {
             ret = 59;
         }
         durMinuteInputField.text = ret.ToString("D2");
@@ -326,7 +325,7 @@ public class SequenceSetManager : MonoBehaviour {
         if (ret < 0) {
             ret = ret * (-1);
         }
-        else if (ret >= 60) {
+        if (ret >= 60) {
             ret = 59;
         }
         durSecondInputField.text = ret.ToString("D2");
@@ -783,8 +782,8 @@ public class SequenceSetManager : MonoBehaviour {
 
         schedureType = tempSeqData.ScheduleType;
         isRepeat = tempSeqData.IsRepeat;
-        // The array is taken as is, so weekday toggles act on the same array the DayOfWeek holds.
-        dayOfWeekBools = tempSeqData.DayOfWeek.Dow;
+        // A copy, so weekday toggles reach the sequence only when it is updated.
+        dayOfWeekBools = (bool[])tempSeqData.DayOfWeek.Dow.Clone();
         SelectScheduleType((int)tempSeqData.ScheduleType);
         SetRepeatFlag(tempSeqData.IsRepeat);
         // dowの初期処理

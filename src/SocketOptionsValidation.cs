@@ -101,8 +101,23 @@ public class SocketOptionsValidation : MonoBehaviour
 
     public void PortOnEndEdit()
     {
-        // Throws on empty or non-numeric text; nothing here catches it.
-        int port = System.Convert.ToInt32(portInput.text);
+        // Empty, non-numeric or too large text shows the error, as the IP field does.
+        int port;
+        try
+        {
+            port = System.Convert.ToInt32(portInput.text);
+        }
+        catch (System.FormatException)
+        {
+            portErrorMsg.SetActive(true);
+            return;
+        }
+        catch (System.OverflowException)
+        {
+            portErrorMsg.SetActive(true);
+            return;
+        }
+        portErrorMsg.SetActive(false);
 
         if (port < 0)
         {

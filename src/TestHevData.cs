@@ -41,7 +41,7 @@ public class TestHevData:MonoBehaviour{
 	}
 
 	public void DatabaseLogDump(string path){
-		MyDatabase.GetInstance().OutputLog(@"C:\Users\calnodex\Desktop\tmp.csv");
+		MyDatabase.GetInstance().OutputLog(path);
 	}
 
 	public void DoEdit(){

@@ -100,6 +100,10 @@ public class TestUIControl:MonoBehaviour{
 			}
 			// 左クリック解除
 			if(Input.GetMouseButtonUp(0)){
+				// A target dragged onto this area is released here too.
+				if(nowHoldIndex >= 0){
+					controlTargetScripts[nowHoldIndex].HoldEnd();
+				}
 				nowHoldIndex = -1;
 				nowHold = null;
 				priorityControl.HoldRelease(mousePosition);

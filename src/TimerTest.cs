@@ -46,13 +46,15 @@ public class TimerTest : MonoBehaviour
 
     private void StartTimer()
     {
-        // Each press starts another coroutine; several running at once each add one per second.
+        // A press while counting starts no second coroutine.
+        if (m_isCountStart) return;
         StartCoroutine(CountUpTimer());
     }
 
     private void StopTimer()
     {
-        // Clearing the flag ends the coroutine loop only after its current one-second wait.
+        // The coroutine is stopped at once, so a START within its one-second wait runs alone.
+        StopAllCoroutines();
         m_isCountStart = false;
         m_count = 0;
         CountTextUpdate(m_count);

@@ -65,13 +65,13 @@ public class WrappedSocket: ConnectWrapper {
         if (socket != null) {
             try {
                 // Shutdown throws on a socket that never connected; the empty catch lets Destroy
-                // still finish and clear the field.
+                // still close the socket and clear the field.
                 socket.Shutdown(SocketShutdown.Both);
-                // Disconnect
-                socket.Close();
             }
             catch {
             }
+            // Disconnect
+            socket.Close();
             Debug.Log("ソケット終了");
         }
         socket = null;
@@ -156,12 +156,19 @@ public class WrappedSerial : ConnectWrapper {
         // Handshake: the device must answer "#TA\r" or "#T1\r" within five characters; each read
         // may wait 1000 ms.
         serialPort.Write("#ping\r");
-        for (int i = 0; i < 5; ++i) {
-            checkBuffer += ((char)serialPort.ReadChar()).ToString();
-            if (checkBuffer == "#TA\r" || checkBuffer == "#T1\r") {
-                isAccceptable = true;
-                break;
+        try {
+            for (int i = 0; i < 5; ++i) {
+                checkBuffer += ((char)serialPort.ReadChar()).ToString();
+                if (checkBuffer == "#TA\r" || checkBuffer == "#T1\r") {
+                    isAccceptable = true;
+                    break;
+                }
             }
+        }
+        catch (TimeoutException) {
+            // No answer in time: the port is closed before the timeout is passed on.
+            Destroy();
+            throw;
         }
 
         if (!isAccceptable) {

@@ -127,4 +127,23 @@ public class DatabaseTests
             tabs.MainTabChangeProcess(0);
         }
     }
+
+    // Saving a memory that holds no entries leaves the stored memory as it was.
+    [Fact]
+    public void EmptyMemorySavesNothing()
+    {
+        var memory = DataStore.GetInstance().directMemory;
+        var data = memory.data;
+        memory.data = new System.Collections.Generic.Dictionary<string, string>();
+        var rows = Player.Sql("SELECT count(*) FROM directMemory");
+        try
+        {
+            MyDatabase.GetInstance().SaveDirectMemory();
+            Assert.Equal(rows, Player.Sql("SELECT count(*) FROM directMemory"));
+        }
+        finally
+        {
+            memory.data = data;
+        }
+    }
 }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -12,6 +15,7 @@ using Xunit;
 public class LinkTests
 {
     const string ConnectText = "Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text";
+    const string NetSet = "Canvas/Panel/NetSetBackUpPanel/";
 
     readonly AppScene app;
 
@@ -245,17 +249,23 @@ public class LinkTests
         }
     }
 
-    // Choosing TCP/IP saves isSocket 1 at quit; the debug scene then opens the socket.
+    // Choosing TCP/IP saves isSocket 1 at quit, a port that is not a number shows the port's
+    // error; the debug scene then opens the socket.
     [Fact]
     public void ChoosingTcpIpSavesSocketAndDebugSceneConnects()
     {
         using (var device = new Device())
         {
             Player.Sql("UPDATE userConfig SET value='0' WHERE name='isSocket'");
-            Player.Run(device,
+            var settings = Player.Run(device,
                 "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager UseRs232c true",
-                "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager UseRs232c false");
+                "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager UseRs232c false",
+                "Canvas/MainTabController MainTabController MainTabChangeProcess 7",
+                "type " + NetSet + "TcpIpDiv/PortInputField abc",
+                NetSet + "SocketOptionsValidation SocketOptionsValidation PortOnEndEdit",
+                "show " + NetSet + "TcpIpDiv/PortErrorMsg");
             Assert.Equal("1", Player.Sql("SELECT value FROM userConfig WHERE name='isSocket'"));
+            Assert.StartsWith("active=True", Player.Shown(settings, NetSet + "TcpIpDiv/PortErrorMsg"));
 
             var output = Player.RunDebugScene(device, "Canvas/TestManage TestManage OnHevConnect", "wait 0.5", "show " + ConnectText);
             Assert.EndsWith("text=接続済み", Player.Shown(output, ConnectText));
@@ -263,8 +273,9 @@ public class LinkTests
         }
     }
 
-    // Choosing RS-232C saves isSocket 0; a serial port that does not exist leaves the app not
-    // connected, and the debug scene's connect button shows the error.
+    // Choosing RS-232C saves isSocket 0, which the next start shows and keeps; a serial port that
+    // does not exist leaves the app not connected, and the debug scene's connect button shows the
+    // error.
     [Fact]
     public void ChoosingRs232cSavesSerialAndMissingPortShowsError()
     {
@@ -290,6 +301,10 @@ public class LinkTests
                 Assert.DoesNotContain("未接続", shown);
                 Assert.Contains("IOException", shown);
                 Assert.Empty(device.Received);
+
+                output = Player.Run(device, "show " + NetSet + "Rs232cToggle/Checkmark");
+                Assert.Equal("0", Player.Sql("SELECT value FROM userConfig WHERE name='isSocket'"));
+                Assert.StartsWith("active=False (activeSelf=True", Player.Shown(output, NetSet + "Rs232cToggle/Checkmark"));
             }
             finally
             {
@@ -297,5 +312,95 @@ public class LinkTests
                 Player.Sql("UPDATE userConfig SET value=? WHERE name='serialPort'", serialPort);
             }
         }
+    }
+
+    // A link lost while the memory is read (the device lacks an address the app asks for) or
+    // written (a blank line of the file gets no answer) ends the transfer with its failure, and
+    // the read writes no file.
+    [Fact]
+    public void LinkLostDuringBackupShowsFailure()
+    {
+        string saved = Path.Combine(Path.GetTempPath(), "backup-" + Guid.NewGuid().ToString("N") + ".txt");
+        string restore = Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllLines(restore, new[] { "#m1Mw+0000" + new string('1', 32), "", "#m1Mw+0001" + new string('1', 32) });
+        Player.Sql("INSERT INTO directMemory (id, value) VALUES ('0010', ?)", "#m1Mw+0010" + new string('0', 32));
+        try
+        {
+            using (var device = new Device())
+            {
+                var output = Player.Run(device,
+                    "Main MainManager Connect",
+                    "wait 0.5",
+                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager CallBackupSave",
+                    saved,
+                    "wait 0.5",
+                    "Main MainManager Disconnect",
+                    "wait 0.3",
+                    "show Canvas/ProgressFrame/CanvasSortChanger/TextResult",
+                    "Main MainManager Connect",
+                    "wait 0.5",
+                    "Canvas/NetSetBackUpTabManager NetSetBackUpTabManager CallBackupLoad",
+                    restore,
+                    "wait 0.5",
+                    "Main MainManager Disconnect",
+                    "wait 0.3",
+                    "show Canvas/ProgressFrame/CanvasSortChanger/TextResult");
+
+                var results = output.Where(line => line.StartsWith("show Canvas/ProgressFrame/CanvasSortChanger/TextResult: ")).ToArray();
+                Assert.Equal(2, results.Length);
+                Assert.Contains("text=ダイレクトメモリの取得に失敗しました", results[0]);
+                Assert.False(File.Exists(saved));
+                Assert.Contains("text=ダイレクトメモリの送信に失敗しました", results[1]);
+            }
+        }
+        finally
+        {
+            Player.Sql("DELETE FROM directMemory WHERE id='0010'");
+            File.Delete(saved);
+            File.Delete(restore);
+        }
+    }
+
+    // A link that the device closes starts no further receive: the app does not spin on it (it
+    // used more than a core before).
+    [Fact]
+    public void LinkClosedByDeviceLeavesNoReceiveRunning()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Player.Sql("UPDATE userConfig SET value=? WHERE name='port'", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+        var player = Device.Mono("Player.exe", "");
+        player.OutputDataReceived += (sender, e) => { };
+        player.ErrorDataReceived += (sender, e) => { };
+        player.BeginOutputReadLine();
+        player.BeginErrorReadLine();
+        try
+        {
+            player.StandardInput.WriteLine("Main MainManager Connect");
+            player.StandardInput.WriteLine("wait 4");
+            player.StandardInput.Flush();
+            using (var client = listener.AcceptTcpClient())
+            {
+                // The device's end of the stream; its side still takes what the app sends.
+                client.Client.Shutdown(SocketShutdown.Send);
+                Thread.Sleep(1000);
+                long before = CpuTicks(player.Id);
+                Thread.Sleep(2000);
+                Assert.InRange(CpuTicks(player.Id) - before, 0, 100);
+            }
+        }
+        finally
+        {
+            player.StandardInput.Close();
+            if (!player.WaitForExit(20000)) player.Kill();
+            listener.Stop();
+        }
+    }
+
+    // User and system time of a process, in clock ticks (100 a second).
+    static long CpuTicks(int pid)
+    {
+        string[] fields = File.ReadAllText("/proc/" + pid + "/stat").Split(')')[1].Split(' ');
+        return long.Parse(fields[12]) + long.Parse(fields[13]);
     }
 }

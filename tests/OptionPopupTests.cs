@@ -81,12 +81,17 @@ public class OptionPopupTests
     }
 
     // What the popup's controls hold goes to the device in device values: a shown number back
-    // through data3's range, a choice as its array, an aspect preset as its index.
+    // through data3's range, a typed FULL as the range's top, a choice as its array, an aspect
+    // preset as its index.
     [Fact]
     public void EditedValuesReachTheDeviceUnscaled()
     {
         try
         {
+            var full = OpenControl("p7Ad").Find("InputNumeric").GetComponent<InputField>();
+            full.text = "FULL";
+            full.onEndEdit.Invoke(full.text);
+            Assert.Equal("FULL", full.text);
             var field = OpenControl("p7Ab").Find("InputNumeric").GetComponent<InputField>();
             field.text = "10";
             field.onEndEdit.Invoke(field.text);
@@ -94,6 +99,7 @@ public class OptionPopupTests
             OpenControl("p7Az").Find("Dropdown").GetComponent<Dropdown>().value = 3;
 
             AppScene.Until(() => app.Device.Received.Contains("#p7Az+0003"));
+            Assert.Equal("+0500", app.Device.Value("p7Ad"));   // FULL of 0..50 is 500 of 0..500
             Assert.Equal("+0100", app.Device.Value("p7Ab"));   // 10% of -100..100 is 100 of -1000..1000
             Assert.Equal("+0005", app.Device.Value("p7Ai"));
             Assert.Equal("+0003", app.Device.Value("p7Az"));
@@ -103,6 +109,22 @@ public class OptionPopupTests
         {
             HevOptionPopup.GetInstance().SetActive(false, -1, -1);
         }
+    }
+
+    // A tree applied again shows the new rows only: those of the first Apply are destroyed.
+    [Fact]
+    public void TreeAppliedAgainReplacesItsRows()
+    {
+        var treeview = AppScene.Get<Transform>(Popup + "TreeviewFrame").Cast<Transform>()
+            .First(child => child.name == "TreeviewBase(Clone)").GetComponent<MyTreeview>();
+        var content = treeview.transform.Find("Scroll View/Viewport/Content");
+        int rows = content.Cast<Transform>().Count();
+
+        treeview.Apply(MyDatabase.GetInstance().CreateTreeItem("input"));
+        Host.RunFrame();
+
+        Assert.Equal(rows, content.Cast<Transform>().Count());
+        Assert.True(treeview.IsHaveID("i1Fa"));
     }
 
     // Issue 8, slip 3: with input 2 selected, the input tree's rows show input 2's stored value,

@@ -67,38 +67,47 @@ public class ProjectClassTests
     }
 
     // Back to the last saved layout after a drag of window A: the windows and the device get the
-    // saved values, not the edited ones.
+    // saved values, not the edited ones. Window A's title is shorter than 32 characters.
     [Fact]
     public void RevertAfterDragSendsLastSavedLayout()
     {
         HevOptionPopup.GetInstance().SetActive(false);
         var store = DataStore.GetInstance();
-        store.Data["p1Aa"] = "-0500";
-        store.Data["p1Ab"] = "-0250";
-        store.Data["p1Ac"] = "-0250";
-        SetPriorities(0, 1, 2, 3);
-        store.EditSaved(1);
-        AppScene.Frames(0.1);
+        string title = store.Data["i1Fc"];
+        store.Data["i1Fc"] = "CAM";
+        try
+        {
+            store.Data["p1Aa"] = "-0500";
+            store.Data["p1Ab"] = "-0250";
+            store.Data["p1Ac"] = "-0250";
+            SetPriorities(0, 1, 2, 3);
+            store.EditSaved(1);
+            AppScene.Frames(0.1);
 
-        // Window A is the upper left quarter (x 0..400, y 225..450 of the canvas): held past a
-        // click's 0.2 s, then moved 50 to the right.
-        Mouse(200, 330);
-        Host.MouseDown();
-        AppScene.Frames(0.3);
-        Mouse(250, 330);
-        AppScene.Frames(0.2);
-        Host.MouseUp();
-        Host.RunFrame();
-        Mouse(0, 0);
-        AppScene.Until(() => app.Device.Value("p1Ab") != "-0250");
+            // Window A is the upper left quarter (x 0..400, y 225..450 of the canvas): held past a
+            // click's 0.2 s, then moved 50 to the right.
+            Mouse(200, 330);
+            Host.MouseDown();
+            AppScene.Frames(0.3);
+            Mouse(250, 330);
+            AppScene.Frames(0.2);
+            Host.MouseUp();
+            Host.RunFrame();
+            Mouse(0, 0);
+            AppScene.Until(() => app.Device.Value("p1Ab") != "-0250");
 
-        int mark = app.Device.Received.Length;
-        AppScene.Get<PriorityControl>(Editor + "PriorityControl").ResetLastSavedFlag = true;
-        AppScene.Until(() => app.Device.Received.Skip(mark).Any(line => line.StartsWith("#p1Ab")));
-        AppScene.Frames(0.1);
-        Assert.Equal("-0250", app.Device.Value("p1Ab"));
-        Assert.Equal("-0250", store.Data["p1Ab"]);
-        Assert.False(store.IsEditing(1));
+            int mark = app.Device.Received.Length;
+            AppScene.Get<PriorityControl>(Editor + "PriorityControl").ResetLastSavedFlag = true;
+            AppScene.Until(() => app.Device.Received.Skip(mark).Any(line => line.StartsWith("#p1Ab")));
+            AppScene.Frames(0.1);
+            Assert.Equal("-0250", app.Device.Value("p1Ab"));
+            Assert.Equal("-0250", store.Data["p1Ab"]);
+            Assert.False(store.IsEditing(1));
+        }
+        finally
+        {
+            store.Data["i1Fc"] = title;
+        }
     }
 
     // Choosing priority 0 for input D in the popup gives D's old priority to the input that had 0,

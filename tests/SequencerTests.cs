@@ -221,6 +221,30 @@ public class SequencerTests
         }
     }
 
+    // The edit popup works on copies: a weekday switched and not updated leaves the sequence as
+    // it was.
+    [Fact]
+    public void EditPopupChangesOnlyItsCopy()
+    {
+        ShowSequenceTab();
+        SequenceObjectScript row = null;
+        try
+        {
+            row = Make(false, s => { s.SelectScheduleType(1); s.SwitchDow(1); }, 3, 30);
+            row.ClickAction();
+            Screen.EditSequence();
+            Screen.SwitchDow(2);
+            Screen.HideSequenceSetPopup();
+
+            Assert.Equal(new[] { false, true, false }, row.GetSequenceData().DayOfWeek.Dow.Take(3).ToArray());
+        }
+        finally
+        {
+            Remove(row);
+            ShowSequenceTab(0);
+        }
+    }
+
     // After the middle of three rows is deleted, the row now second shows its new number in the
     // index text when started, and its pattern 12 goes out as a sign and four digits.
     [Fact]

@@ -59,7 +59,8 @@ public class StartTests
     }
 
     // The argument test builds the debug scene: TestManage's connect button says not connected,
-    // and TimerTest's buttons, wired by its own Awake, count.
+    // and TimerTest's buttons, wired by its own Awake, count one a second, also after START is
+    // pressed twice or again right after STOP.
     [Fact]
     public void TestArgumentBuildsDebugScene()
     {
@@ -69,6 +70,11 @@ public class StartTests
                 "show Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text",
                 "show Canvas/TestTreeView",
                 "Canvas/TimerTest/StartButton Button OnPointerClick",
+                "Canvas/TimerTest/StartButton Button OnPointerClick",
+                "wait 1.5",
+                "show Canvas/TimerTest/CountText",
+                "Canvas/TimerTest/StopButton Button OnPointerClick",
+                "Canvas/TimerTest/StartButton Button OnPointerClick",
                 "wait 1.5",
                 "show Canvas/TimerTest/CountText",
                 "Canvas/TimerTest/StopButton Button OnPointerClick",
@@ -77,7 +83,7 @@ public class StartTests
 
             Assert.Equal("active=True text=未接続", Player.Shown(output, "Canvas/TestManage/CanvasSortChanger/HevConnectButton/Text"));
             Assert.StartsWith("active=True", Player.Shown(output, "Canvas/TestTreeView"));
-            Assert.Contains("show Canvas/TimerTest/CountText: active=True text=0002", output);
+            Assert.Equal(2, output.Count(line => line == "show Canvas/TimerTest/CountText: active=True text=0002"));
             Assert.Equal("active=True text=0001", Player.Shown(output, "Canvas/TimerTest/CountText"));
         }
     }

@@ -122,10 +122,10 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Scene.CollectInChildren(this, found, true);
+            Scene.CollectInChildren(this, found, true, includeInactive);
             return found.Count > 0 ? found[0] : default(T);
         }
 
@@ -185,7 +185,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 
@@ -219,6 +219,12 @@ namespace UnityEngine
             Scene.Step(coroutine);
             if (!coroutine.done) Scene.coroutines.Add(coroutine);
             return coroutine;
+        }
+
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine co in Scene.coroutines)
+                if (co.owner == this) co.done = true;
         }
     }
 
@@ -417,8 +423,8 @@ namespace UnityEngine
                 AddActive(child.gameObject, list);
         }
 
-        /// <summary>The object itself (whatever its state) and its active descendants.</summary>
-        internal static void CollectInChildren<T>(GameObject go, List<T> found, bool firstOnly)
+        /// <summary>The object itself (whatever its state) and its active descendants, or all of them.</summary>
+        internal static void CollectInChildren<T>(GameObject go, List<T> found, bool firstOnly, bool includeInactive = false)
         {
             foreach (Component c in go.components)
             {
@@ -430,8 +436,8 @@ namespace UnityEngine
             }
             foreach (Transform child in go.transform.children)
             {
-                if (!child.gameObject.active || child.destroyed) continue;
-                CollectInChildren(child.gameObject, found, firstOnly);
+                if ((!child.gameObject.active && !includeInactive) || child.destroyed) continue;
+                CollectInChildren(child.gameObject, found, firstOnly, includeInactive);
                 if (firstOnly && found.Count > 0) return;
             }
         }
