@@ -274,12 +274,7 @@ public class NetSetBackUpTabManager : MonoBehaviour
         DataStore dataStore = DataStore.GetInstance();
 
         dataStore.userConfig.ipAddress = ipAddressInputField.text;
-        // As in OnEndPortEdit, text that is not a number leaves the saved port as it was.
-        int port;
-        if (int.TryParse(portInputField.text, out port))
-        {
-            dataStore.userConfig.port = port;
-        }
+        OnEndPortEdit();
 
         if (protocolDropdown.value == 0)
         {

@@ -103,16 +103,7 @@ public class SocketOptionsValidation : MonoBehaviour
     {
         // Empty, non-numeric or too large text shows the error, as the IP field does.
         int port;
-        try
-        {
-            port = System.Convert.ToInt32(portInput.text);
-        }
-        catch (System.FormatException)
-        {
-            portErrorMsg.SetActive(true);
-            return;
-        }
-        catch (System.OverflowException)
+        if (!int.TryParse(portInput.text, out port))
         {
             portErrorMsg.SetActive(true);
             return;
