@@ -88,7 +88,7 @@ public class SequenceObjectScript : MonoBehaviour
     void Update()
     {
         // 接続してから、一回だけ有効化(送るメッセージを作る)
-        if (!onceFlag && HevConnect.GetInstance().IsConnect && sequencer.GetSequenceData().IsActive)      // <---O
+        if (!onceFlag && HevConnect.GetInstance().IsConnect && sequencer.GetSequenceData().IsActive)
         {
             sequencer.StartSequence();
             onceFlag = true;
@@ -96,7 +96,7 @@ public class SequenceObjectScript : MonoBehaviour
     }
 
     // シーケンサのアクティブ情報表示の切り替え
-    public void ActiveTextChange(bool sequencerActive)       // <---O
+    public void ActiveTextChange(bool sequencerActive)
     {
         if (sequencerActive)
         {
@@ -110,7 +110,7 @@ public class SequenceObjectScript : MonoBehaviour
         }
     }
 
-    public void Destroy()       // <---Daijoubu
+    public void Destroy()
     {
         // Stops the sequence before the objects are destroyed so nothing keeps running for a
         // removed row.
@@ -129,7 +129,7 @@ public class SequenceObjectScript : MonoBehaviour
     }
 
     // 選択状態の表示非表示を切り替える
-    public void CursorBgActive(bool isActive)       //<---daijoubu
+    public void CursorBgActive(bool isActive)
     {
         cursorBgObject.SetActive(isActive);
     }
@@ -139,12 +139,12 @@ public class SequenceObjectScript : MonoBehaviour
 
 
 
-    public SequenceData GetSequenceData()       // <---O
+    public SequenceData GetSequenceData()
     {
         return sequenceData;
     }
     // データをテキストオブジェクトにセットします
-    public void SetSequenceData(SequenceData sequenceData)       //<---O
+    public void SetSequenceData(SequenceData sequenceData)
     {
         this.sequenceData = sequenceData;
 

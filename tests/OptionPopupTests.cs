@@ -127,7 +127,7 @@ public class OptionPopupTests
         Assert.True(treeview.IsHaveID("i1Fa"));
     }
 
-    // Issue 8, slip 3: with input 2 selected, the input tree's rows show input 2's stored value,
+    // With input 2 selected, the input tree's rows show input 2's stored value,
     // the one OnValueChanged writes.
     [Fact]
     public void InputRowShowsSelectedInputsValue()
@@ -155,7 +155,7 @@ public class OptionPopupTests
         }
     }
 
-    // Issue 8, slip 4: choosing input 3 in the layout set screen's LsSelectManager points the
+    // Choosing input 3 in the layout set screen's LsSelectManager points the
     // pattern fields at pattern 1 input C (p1Cd), not at pattern 3 (p3Ad).
     [Fact]
     public void LsSelectInputRewritesPatternAndInput()

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The classes of issue 4 as the scene joins them: the priority rows of the layout editor
+/// The project's classes as the scene joins them: the priority rows of the layout editor
 /// (PriorityControl) and the popup's priority swap, the alarm texts (HevLogger), and the input
 /// title button (GpTextFieldAction).
 /// </summary>
