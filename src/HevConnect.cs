@@ -118,14 +118,11 @@ public class HevConnect
 			lock (loadProgressLock)
 			if (requestAllFlags != null)
 			{
-				DateTime now2 = DateTime.Now;
-				TimeSpan ts2 = now2 - lastRequestAllDateTime;
-				if (ts2.TotalSeconds >= 5)
+				if ((DateTime.Now - lastRequestAllDateTime).TotalSeconds >= 5)
 				{
 					// Resends the first unanswered bulk-read request if no reply has come for 5
 					// seconds. This keeps the bulk read from stalling on a lost reply.
-					var requestAllKeyValue = requestAllFlags.First(keyValue => !keyValue.Value);
-					var requestAllKey = requestAllKeyValue.Key;
+					var requestAllKey = requestAllFlags.First(keyValue => !keyValue.Value).Key;
 					Send(requestAllMessages[requestAllKey]);
 					lastRequestAllDateTime = System.DateTime.Now;
 				}
@@ -533,37 +530,37 @@ public class HevConnect
 						var patternDataStack = DataStore.GetInstance().data.patternDataStack;
 						if (requestKey == "m1Mw") 
 						{
-							var requestKey2 = getData.Substring(6, 4);
-							DataStore.GetInstance().directMemory.data[requestKey2] = getData;
+							var address = getData.Substring(6, 4);
+							DataStore.GetInstance().directMemory.data[address] = getData;
 							if (requestDirectMemoryFlags != null) 
 							{
-								requestDirectMemoryFlags[requestKey2] = true;
+								requestDirectMemoryFlags[address] = true;
 							}
 						}
 						else if (getData.Substring(1, 3) == "o0d")
 						{
 							// Reply layout: "#", a 4-character key, then a signed 5-character
 							// value. For example, "#o0dB+0003" gives pattern 3.
-							int n2 = int.Parse(getData.Substring(5, 5));
+							int id = int.Parse(getData.Substring(5, 5));
 							StartInformation startInformation = DataStore.GetInstance().startInformation;
 							if (getData[4] == 'A')
 							{
 								// Only the first reported ID is kept as the start state.
 								if (startInformation.inputID < 0)
 								{
-									startInformation.inputID = n2;
+									startInformation.inputID = id;
 								}
-								newInputID = n2;
+								newInputID = id;
 							}
 							else if (getData[4] == 'B')
 							{
 								if (startInformation.patternID < 0)
 								{
-									startInformation.patternID = n2;
+									startInformation.patternID = id;
 								}
-								newPatternID = n2;
+								newPatternID = id;
 
-								if (hopePattern >= 0 && hopePattern == n2)
+								if (hopePattern >= 0 && hopePattern == id)
 								{
 									hopePattern = -1;
 								}
@@ -571,15 +568,14 @@ public class HevConnect
 						}
 						else if (getData.Substring(1, 3) == "o0k")
 						{
-							var text2 = getData.Substring(5, 5);
-							var b = text2 != "+0000";
+							var isAlarm = getData.Substring(5, 5) != "+0000";
 							if (getData[4] == 'C')
 							{
-								DataStore.GetInstance().alarmData.fan = b;
+								DataStore.GetInstance().alarmData.fan = isAlarm;
 							}
 							else if (getData[4] == 'D')
 							{
-								DataStore.GetInstance().alarmData.temperature = b;
+								DataStore.GetInstance().alarmData.temperature = isAlarm;
 							}
 
 							// Alarm replies don't count as replies to a transfer step, so they
@@ -588,15 +584,15 @@ public class HevConnect
 						}
 						else if (data.ContainsKey(requestKey))
 						{
-							var text2 = getData.Substring(5);
+							var value = getData.Substring(5);
 							if (requestAllFlags != null) {
 								requestAllFlags[requestKey] = true;
 								lastRequestAllDateTime = System.DateTime.Now;
 							}
 							try 
 							{
-								data[requestKey] = text2;
-								patternDataStack[requestKey] = text2;
+								data[requestKey] = value;
+								patternDataStack[requestKey] = value;
 							}
 							// ダブルで同じキーでkeyerrorになることがあるので
 							catch(Exception e)
