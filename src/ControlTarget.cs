@@ -445,41 +445,41 @@ public class ControlTarget : MonoBehaviour
         bool titleUpperText = false;
         bool titleLowerText = false;
 
-        for (int num = 0; num < 16; num++)
+        for (int i = 0; i < 16; i++)
         {
-            if (textValueUpper[num] != 0x20)
+            if (textValueUpper[i] != 0x20)
             {
-                memoryStart = num;
+                memoryStart = i;
                 titleUpperText = true;
                 break;
             }
         }
 
-        for (int num = 15; num >= 0; num--)
+        for (int i = 15; i >= 0; i--)
         {
-            if (textValueUpper[num] != 0x20)
+            if (textValueUpper[i] != 0x20)
             {
-                memoryEnd = num;
+                memoryEnd = i;
                 titleUpperText = true;
                 break;
             }
         }
 
-        for (int num = 0; num < 16; num++)
+        for (int i = 0; i < 16; i++)
         {
-            if (textValueLower[num] != 0x20)
+            if (textValueLower[i] != 0x20)
             {
-                memoryStart2 = num;
+                memoryStart2 = i;
                 titleLowerText = true;
                 break;
             }
         }
 
-        for (int num = 15; num >= 0; num--)
+        for (int i = 15; i >= 0; i--)
         {
-            if (textValueLower[num] != 0x20)
+            if (textValueLower[i] != 0x20)
             {
-                memoryEnd2 = num;
+                memoryEnd2 = i;
                 titleLowerText = true;
                 break;
             }
@@ -646,10 +646,10 @@ public class ControlTarget : MonoBehaviour
         {
             string[] returns = new string[commands.Count];
             Dictionary<string, string> store = DataStore.GetInstance().Data;
-            for (int num = 0; num < commands.Count; num++)
+            for (int i = 0; i < commands.Count; i++)
             {
-                string key = HevData.RewritePatternID("p0A" + commands[num], patternID, inputID);
-                returns[num] = "#" + HevData.RewritePatternID("p0A" + commands[num], patternID, inputID) + store[key];
+                string key = HevData.RewritePatternID("p0A" + commands[i], patternID, inputID);
+                returns[i] = "#" + HevData.RewritePatternID("p0A" + commands[i], patternID, inputID) + store[key];
             }
             return returns;
         }

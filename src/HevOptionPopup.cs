@@ -59,11 +59,11 @@ public class HevOptionPopup : MonoBehaviour
         var treeItemOutput = myDatabase.CreateTreeItem("output");
 
         treeviewPattern = Instantiate(treeviewTemplate.gameObject, treeItemFrame);
-        var treeItemName = myDatabase.CreateTreeItem("pattern");
+        var treeItemPattern = myDatabase.CreateTreeItem("pattern");
 
         treeviewInput.GetComponent<MyTreeview>().Apply(treeItemInput);
         treeviewOutput.GetComponent<MyTreeview>().Apply(treeItemOutput);
-        treeviewPattern.GetComponent<MyTreeview>().Apply(treeItemName);
+        treeviewPattern.GetComponent<MyTreeview>().Apply(treeItemPattern);
 
         var selectTarget = transform.Find("CanvasSortChanger").Find("SelectTarget");
 
@@ -399,11 +399,11 @@ public class HevOptionPopup : MonoBehaviour
 
             // Each stored priority must parse as an int; a missing or non-numeric entry throws
             // here.
-            int[] targetIndex = PriorityControl.Swap(ids.Select((_id) => int.Parse(storeData[_id])).ToArray(), this.CurrentInput, int.Parse(optionFrame.GetMessageBody()));
+            int[] priorities = PriorityControl.Swap(ids.Select((_id) => int.Parse(storeData[_id])).ToArray(), this.CurrentInput, int.Parse(optionFrame.GetMessageBody()));
 
-            for (int i = 0; i < targetIndex.Length; ++i)
+            for (int i = 0; i < priorities.Length; ++i)
             {
-                storeData[ids[i]] = HevData.IntBodyFormated(targetIndex[i], false);
+                storeData[ids[i]] = HevData.IntBodyFormated(priorities[i], false);
             }
             var messages = ids.Select((_id) => "#" + _id + storeData[_id]).ToArray();
             if (connect.IsConnect)

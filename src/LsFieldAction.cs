@@ -93,9 +93,9 @@ public class LsFieldAction : MonoBehaviour
         fieldText = gameObject.transform.Find("FieldText").GetComponent<Text>();
 
         // The range rows are stored under the normalised IDs, so the lookup uses pattern/input 0.
-        string fieldId2 = fieldId[0] == 'i' ? HevData.RewriteInputID(fieldId, 0) : HevData.RewritePatternID(fieldId, 0, 0);
+        string rewriteID = fieldId[0] == 'i' ? HevData.RewriteInputID(fieldId, 0) : HevData.RewritePatternID(fieldId, 0, 0);
         // Single quotes are doubled because the ID is concatenated into the SQL string literal.
-        string escapedId = fieldId2 == null ? fieldId2 : fieldId2.Replace("'", "''");
+        string escapedId = rewriteID == null ? rewriteID : rewriteID.Replace("'", "''");
         var data = MyDatabase.GetInstance().db.ExecuteQuery("SELECT * FROM data3 WHERE id='" + escapedId + "' AND startv IS NOT NULL");
         // data3 is tried first and data2 is the fallback.
         if (data.Rows.Count <= 0)

@@ -258,8 +258,8 @@ public class MainManager : MonoBehaviour
     /// </summary>
     public void SerialConnect()
     {
-        UserConfig yaconfig = DataStore.GetInstance().userConfig;
-        HevConnect.GetInstance().ConnectSerial(yaconfig.serialPort, yaconfig.serialBaudrate);
+        UserConfig config = DataStore.GetInstance().userConfig;
+        HevConnect.GetInstance().ConnectSerial(config.serialPort, config.serialBaudrate);
     }
 
 

@@ -75,10 +75,10 @@ public class MyDatabase {
             param.listNumbers.Add ("20.0");
             param.listNumbers.Add ("20.0");
         } else {
-            var data3 = db.ExecuteQuery ("SELECT * FROM data3 WHERE id='" + Escape (id) + "'");
-            if (data3.Rows.Count > 0) {
+            var table = db.ExecuteQuery ("SELECT * FROM data3 WHERE id='" + Escape (id) + "'");
+            if (table.Rows.Count > 0) {
                 // 数値入力の場合
-                var row = data3.Rows [0];
+                var row = table.Rows [0];
                 if ((string)row ["type"] == "数値") {
                     param.isNumeric = true;
                     param.unit = (string)row ["unit"];
@@ -94,8 +94,8 @@ public class MyDatabase {
                 }
             }
             // 選択肢を作成
-            data3 = db.ExecuteQuery ("SELECT * FROM data2 WHERE id='" + Escape (id) + "' ORDER BY CAST( sel AS INTEGER )");
-            foreach (var row in data3.Rows) {
+            table = db.ExecuteQuery ("SELECT * FROM data2 WHERE id='" + Escape (id) + "' ORDER BY CAST( sel AS INTEGER )");
+            foreach (var row in table.Rows) {
                 // Rows with a value become named choices keyed by array, and a repeated array
                 // throws. Rows without one add their startv to the numeric list.
                 if (row ["value"] != null) {
@@ -209,19 +209,19 @@ public class MyDatabase {
         // どちらのテーブルでも問い合わせ可能なIDに変換
         var rewriteID = id [0] == 'i' ? HevData.RewriteInputID (id, 0) : HevData.RewritePatternID (id, 0, 0);
         // data3で調査
-        var data3 = db.ExecuteQuery (
+        var table = db.ExecuteQuery (
             "SELECT * FROM data3 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
         );
-        if (data3.Rows.Count <= 0) {
+        if (table.Rows.Count <= 0) {
             // data2で調査
-            data3 = db.ExecuteQuery (
+            table = db.ExecuteQuery (
                 "SELECT * FROM data2 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
             );
         }
 
-        if (data3.Rows.Count > 0) {
+        if (table.Rows.Count > 0) {
             var incomingValue = float.Parse (value);
-            var row = data3.Rows [0];
+            var row = table.Rows [0];
             float F (string col) {
                 return float.Parse ((string)row [col]);
             }
@@ -259,19 +259,19 @@ public class MyDatabase {
         // どちらのテーブルでも問い合わせ可能なIDに変換
         var rewriteID = id [0] == 'i' ? HevData.RewriteInputID (id, 0) : HevData.RewritePatternID (id, 0, 0);
         // data3で調査
-        var data3 = db.ExecuteQuery (
+        var table = db.ExecuteQuery (
             "SELECT * FROM data3 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
         );
-        if (data3.Rows.Count <= 0) {
+        if (table.Rows.Count <= 0) {
             // data2で調査
-            data3 = db.ExecuteQuery (
+            table = db.ExecuteQuery (
                 "SELECT * FROM data2 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
             );
         }
 
-        if (data3.Rows.Count > 0) {
+        if (table.Rows.Count > 0) {
             var unscaled = float.Parse (value);
-            var row = data3.Rows [0];
+            var row = table.Rows [0];
             float F (string col) {
                 return float.Parse ((string)row [col]);
             }
@@ -311,24 +311,24 @@ public class MyDatabase {
         // どちらのテーブルでも問い合わせ可能なIDに変換
         var rewriteID = id [0] == 'i' ? HevData.RewriteInputID (id, 0) : HevData.RewritePatternID (id, 0, 0);
         // data3で調査
-        var data3 = db.ExecuteQuery (
+        var table = db.ExecuteQuery (
             "SELECT * FROM data3 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
         );
-        if (data3.Rows.Count <= 0) {
+        if (table.Rows.Count <= 0) {
             // data2で調査
-            data3 = db.ExecuteQuery (
+            table = db.ExecuteQuery (
                 "SELECT * FROM data2 WHERE id='" + Escape (rewriteID) + "' AND startv IS NOT NULL"
             );
         }
-        if (data3.Rows.Count > 0) {
-            return ScaledValue (rewriteID, value) + data3 [0] ["unit"];
+        if (table.Rows.Count > 0) {
+            return ScaledValue (rewriteID, value) + table [0] ["unit"];
         }
         // data2でarrayに値があるかどうか
-        data3 = db.ExecuteQuery (
+        table = db.ExecuteQuery (
             "SELECT * FROM data2 WHERE id='" + Escape (rewriteID) + "' AND array='" + HevData.IntBodyFormated (int.Parse (value), true) + "'"
         );
-        if (data3.Rows.Count > 0) {
-            return (string)data3 [0] ["value"];
+        if (table.Rows.Count > 0) {
+            return (string)table [0] ["value"];
         }
         return value;
     }

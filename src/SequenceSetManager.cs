@@ -646,18 +646,18 @@ public class SequenceSetManager : MonoBehaviour {
 
     // SequenceObjectを生成する
     public GameObject GenerateSequenceObject(SequenceData sequenceData) {
-        GameObject SequenceObject = Instantiate(
+        GameObject sequenceObject = Instantiate(
             (GameObject)Resources.Load("Prefab/SequenceColumnTemplate"), Vector3.zero, Quaternion.identity, sequenceScrollContentParent.transform);
-        SequenceObject.name = "SequenceColumnObject " + sequencerIndexCount;
+        sequenceObject.name = "SequenceColumnObject " + sequencerIndexCount;
 
-        SequenceObject.transform.Find("NumberDiv").Find("Text").GetComponent<Text>().text = (sequencerIndexCount).ToString();
+        sequenceObject.transform.Find("NumberDiv").Find("Text").GetComponent<Text>().text = (sequencerIndexCount).ToString();
 
-        SequenceObjectScript SequenceObjectScript = SequenceObject.GetComponent<SequenceObjectScript>();
-        SequenceObjectScript.SetSequenceData(sequenceData);
-        SequenceObjectScript.UpdateColumn();
-        SequenceObjectScript.sequenceObjectId = sequencerIndexCount.ToString();
+        SequenceObjectScript sequenceObjectScript = sequenceObject.GetComponent<SequenceObjectScript>();
+        sequenceObjectScript.SetSequenceData(sequenceData);
+        sequenceObjectScript.UpdateColumn();
+        sequenceObjectScript.sequenceObjectId = sequencerIndexCount.ToString();
 
-        return SequenceObject;
+        return sequenceObject;
     }
 
     // 選択項目に保存

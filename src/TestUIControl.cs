@@ -116,21 +116,21 @@ public class TestUIControl:MonoBehaviour{
 			// ControlTargetの中に入っているか保持しておく
 			ControlTarget.HoldProperty[] holds = controlTargetScripts.Select(script=>script.HoldCheck(mousePosition)).ToArray();
 			// ControlTargetの重なり状態から上から順にControlTargetの重なりをソート
-			int[] patterns = priorityControl.Priorities;
-			// Inverts the priority list so that priority[k] is the index of the target at position
+			int[] priorities = priorityControl.Priorities;
+			// Inverts the priority list so that order[k] is the index of the target at position
 			// k. This assumes Priorities is a permutation of 0..3; a missing value leaves 0 in
 			// that slot.
-			int[] priority = new int[4];
-			for(int i=0;i<patterns.Length;i++){
-				for(int j=0;j<patterns.Length;j++){
-					if(i == patterns[j]){
-						priority[i] = j;
+			int[] order = new int[4];
+			for(int i=0;i<priorities.Length;i++){
+				for(int j=0;j<priorities.Length;j++){
+					if(i == priorities[j]){
+						order[i] = j;
 						break;
 					}
 				}
 			}
 
-			foreach(int i in priority){
+			foreach(int i in order){
 				ControlTarget.HoldProperty hold = holds[i];
 				if(hold.resizeType != ControlTarget.ResizeType.none){
 					// Diagonal resize directions share one texture, and all other directions use
@@ -155,7 +155,7 @@ public class TestUIControl:MonoBehaviour{
 				mouseDownedDatetime = System.DateTime.Now;
 
 				// 一番優先されているControlTargetを触る
-				foreach(int i in priority){
+				foreach(int i in order){
 					ControlTarget.HoldProperty hold = holds[i];
 					if(hold.isHold){
 						// ControlTargetでの左クリック処理

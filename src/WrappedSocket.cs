@@ -151,7 +151,7 @@ public class WrappedSerial : ConnectWrapper {
             throw new Exception("シリアル接続に失敗しました");
         }
 
-        bool isAccceptable = false;
+        bool isAcceptable = false;
         string checkBuffer = "";
         // Handshake: the device must answer "#TA\r" or "#T1\r" within five characters; each read
         // may wait 1000 ms.
@@ -160,7 +160,7 @@ public class WrappedSerial : ConnectWrapper {
             for (int i = 0; i < 5; ++i) {
                 checkBuffer += ((char)serialPort.ReadChar()).ToString();
                 if (checkBuffer == "#TA\r" || checkBuffer == "#T1\r") {
-                    isAccceptable = true;
+                    isAcceptable = true;
                     break;
                 }
             }
@@ -171,7 +171,7 @@ public class WrappedSerial : ConnectWrapper {
             throw;
         }
 
-        if (!isAccceptable) {
+        if (!isAcceptable) {
             Destroy();
             throw new Exception("HEVではない端末に接続しようとしました");
         }
