@@ -21,9 +21,9 @@ public class DataStore
         tmpIds = db.GetDataIDs("pattern");
         // Each pattern template ID is expanded for patterns 1-8 and indexes 0-3, so 3 templates
         // give 96 IDs.
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < HevData.LAYOUT_NUM; i++)
         {
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < HevData.INPUT_NUM; j++)
             {
                 foreach (string id in tmpIds)
                 {
@@ -33,7 +33,7 @@ public class DataStore
         }
         // 入力ID
         tmpIds = db.GetDataIDs("input");
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < HevData.INPUT_NUM; i++)
         {
             foreach (string id in tmpIds)
             {

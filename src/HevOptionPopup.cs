@@ -70,7 +70,7 @@ public class HevOptionPopup : MonoBehaviour
         {
             // Pattern
             var dropdownPattern = selectTarget.Find("DropdownPattern").GetComponent<Dropdown>();
-            for (var i = 0; i < 8; ++i)  // pattern数はここで決定
+            for (var i = 0; i < HevData.LAYOUT_NUM; ++i)  // pattern数はここで決定
             {
                 dropdownPattern.options.Add(new Dropdown.OptionData((i + 1).ToString()));
             }
@@ -84,7 +84,7 @@ public class HevOptionPopup : MonoBehaviour
         {
             // Input
             var dropdownInput = selectTarget.Find("DropdownInput").GetComponent<Dropdown>();
-            for (var i = 0; i < 4; ++i)  // input数はここで決定
+            for (var i = 0; i < HevData.INPUT_NUM; ++i)  // input数はここで決定
             {
                 dropdownInput.options.Add(new Dropdown.OptionData((i + 1).ToString()));
             }
@@ -395,7 +395,7 @@ public class HevOptionPopup : MonoBehaviour
         if (HevData.CompareSameID(id, "p0Ay"))
         {
             // 優先度操作
-            string[] ids = Enumerable.Range(0, 4).Select((n) => HevData.RewritePatternID(id, this.CurrentPattern, n)).ToArray();
+            string[] ids = Enumerable.Range(0, HevData.INPUT_NUM).Select((n) => HevData.RewritePatternID(id, this.CurrentPattern, n)).ToArray();
 
             // Each stored priority must parse as an int; a missing or non-numeric entry throws
             // here.

@@ -383,7 +383,7 @@ public class MainManager : MonoBehaviour
         isPatternLoaded = true;
         // Patterns 1 to 8 have their edit marks cleared before the full reload request, so the
         // incoming data is not treated as unsaved edits.
-        for (int i = 1; i <= 8; i++)
+        for (int i = 1; i <= HevData.LAYOUT_NUM; i++)
         {
             DataStore.GetInstance().EditCancel(i);
         }

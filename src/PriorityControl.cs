@@ -119,7 +119,7 @@ public class PriorityControl : MonoBehaviour
     // パターンの4つの入力の優先度ID
     private string[] PriorityIDs()
     {
-        return Enumerable.Range(0, 4).Select((n) => HevData.RewritePatternID("p0Ay", patternID, n)).ToArray();
+        return Enumerable.Range(0, HevData.INPUT_NUM).Select((n) => HevData.RewritePatternID("p0Ay", patternID, n)).ToArray();
     }
 
     /// <summary>

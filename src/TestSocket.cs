@@ -82,7 +82,7 @@ public class TestSocket:MonoBehaviour{
 
 	public void OnButtonResetPattern(){
 		// Resets pattern IDs 1 to 8, since the loop index is shifted by one.
-		for(int i=0;i<8;i++){
+		for(int i=0;i<HevData.LAYOUT_NUM;i++){
 			HevConnect.GetInstance().ResetPattern(i+1);
 		}
 	}

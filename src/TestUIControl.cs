@@ -23,7 +23,7 @@ public class TestUIControl:MonoBehaviour{
 		// Canvasにスクリプトを紐付けているオブジェクトを生成 ControlTarget Scriptを紐付け
 		Transform controls = transform.Find("CanvasSortChanger").Find("Controls");
 		GameObject controlTargetBase = controls.Find("ControlTargetBase").gameObject;
-		controlTargets = new GameObject[4];
+		controlTargets = new GameObject[HevData.INPUT_NUM];
 		// The array only supplies a count of four; each slot is replaced by a new clone parented
 		// under Controls.
 		controlTargets = controlTargets.Select(_=>GameObject.Instantiate(controlTargetBase,controls)).ToArray();
@@ -120,7 +120,7 @@ public class TestUIControl:MonoBehaviour{
 			// Inverts the priority list so that order[k] is the index of the target at position
 			// k. This assumes Priorities is a permutation of 0..3; a missing value leaves 0 in
 			// that slot.
-			int[] order = new int[4];
+			int[] order = new int[HevData.INPUT_NUM];
 			for(int i=0;i<priorities.Length;i++){
 				for(int j=0;j<priorities.Length;j++){
 					if(i == priorities[j]){
