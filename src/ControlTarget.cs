@@ -193,8 +193,6 @@ public class ControlTarget : MonoBehaviour
         }
         Canvas.gameObject.SetActive(true);
 
-        float width = resizeLocal.x;
-        float hight = resizeLocal.y;
         float mainAspectWH = resizeLocal.x / resizeLocal.y;
 
         Vector2 mainParcent = HevData.AspectToVector("+0000");
@@ -302,9 +300,6 @@ public class ControlTarget : MonoBehaviour
         {
             return int.Parse(store[HevData.RewritePatternID("p0A" + command, patternID, inputID)]);
         }
-
-        RectTransform    parentTrans = parent.GetComponent<RectTransform>();
-        RectTransform    rTargetTrans = GetComponent<RectTransform>();
 
         // パターンのデータ
 
@@ -431,7 +426,6 @@ public class ControlTarget : MonoBehaviour
     /// <returns></returns>
     private Rect TitleRect()
     {
-        RectTransform titleRectTrans = transform.Find("Canvas").Find("TitleFrame").Find("TextTitle").GetComponent<TextMeshProUGUI>().GetComponent<RectTransform>();
         string titleText = DataStore.GetInstance().Data[HevData.RewriteInputID("i0Fc", inputID)];
         // The title is treated as two fixed 16-character lines, a shorter one padded with spaces.
         // A space (0x20) is the only character treated as blank.
@@ -616,9 +610,6 @@ public class ControlTarget : MonoBehaviour
     public string[] HevMessage()
     {
         List<char> commands = new List<char>();
-        Transform Canvas = transform.Find("Canvas");
-        RectTransform recttrans = GetComponent<RectTransform>();
-        RectTransform backgroundTrans = Canvas.Find("ImageBackground").GetComponent<RectTransform>();
 
         // A resize also reports position, because the centre-based b and c values depend on the
         // size. When isMoved is already set, b and c are added once, by the move branch only.

@@ -110,8 +110,6 @@ public class HevConnect
 		ProgressFrame progressFrame = ProgressFrame.GetInstance();
 		if (IsConnect)
 		{
-			AlarmData alarmData = DataStore.GetInstance().alarmData;
-
 			DateTime now = DateTime.Now;
 			TimeSpan ts = now - lastAlarmPolling;
 			// The receive thread marks the flags and clears the dictionary under the lock.

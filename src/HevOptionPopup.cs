@@ -343,8 +343,6 @@ public class HevOptionPopup : MonoBehaviour
 
     public void OnSelectChange()
     {
-        var transform = this.transform.Find("CanvasSortChanger").Find("SelectTarget");
-
         this.SetActive(GetActive(), -1, -1);
     }
 

@@ -72,7 +72,6 @@ public class MainManager : MonoBehaviour
         // unityのversion番号をソフトウェアのversion番号と統一
         serialPanel.SetActive(true);
         string bundleVersion = Application.version;
-        string companyName = Application.companyName;
         versionText.text = "HEV-U41 Ver." + bundleVersion;
     }
 

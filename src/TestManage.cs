@@ -32,7 +32,6 @@ public class TestManage : MonoBehaviour
 
         HevOptionPopup.Setup();
         MyDatabase.GetInstance().LoadDataDefault();
-        var userConfig = DataStore.GetInstance().userConfig;
         HevConnect.Setup();
 
         // OnChange on the first frame hides every panel except the one at initialTestIndex.

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
 
         public static string version => "1.0";
-        public static string companyName => "DefaultCompany";
         public static bool isEditor => false;
 
         public static void Quit() => Host.QuitRequested = true;
