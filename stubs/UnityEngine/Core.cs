@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 1: objects, hierarchy, components, lifecycle, Instantiate and the
+// Stand-in for the Unity engine (objects, hierarchy, components, lifecycle, Instantiate and the
 // host's frame loop), used to build and run the scripts under Mono.
 using System;
 using System.Collections;

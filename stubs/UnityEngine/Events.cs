@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 4: UnityEvent and the event system: EventTrigger, pointer event data,
+// Stand-in for the Unity engine (UnityEvent and the event system: EventTrigger, pointer event data,
 // raycasts and ExecuteEvents), used to build and run the scripts under Mono.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 3: Application, Screen, Input, Time, Cursor, Resources, Debug,
+// Stand-in for the Unity engine (Application, Screen, Input, Time, Cursor, Resources, Debug,
 // attributes and enums), used to build and run the scripts under Mono.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 6: TextMesh Pro's TextMeshProUGUI), used to build and run the
+// Stand-in for the Unity engine (TextMesh Pro's TextMeshProUGUI), used to build and run the
 // scripts under Mono.
 using UnityEngine;
 using UnityEngine.UI;

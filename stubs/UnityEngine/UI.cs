@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 5: the UI components Text, Image, Button, Toggle, ToggleGroup,
+// Stand-in for the Unity engine (the UI components Text, Image, Button, Toggle, ToggleGroup,
 // InputField, Dropdown, ScrollRect, Canvas and CanvasScaler; no rendering, no layout), used to build and
 // run the scripts under Mono.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 2: value types Vector2, Vector3, Quaternion, Color, Rect and Mathf),
+// Stand-in for the Unity engine (value types Vector2, Vector3, Quaternion, Color, Rect and Mathf),
 // used to build and run the scripts under Mono.
 using System;
 
