@@ -125,9 +125,9 @@ public class ControlTarget : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        void ImageResizePosition(int idx, float hc, float hg)
+        void ImageResizePosition(int idx, float x, float y)
         {
-            imagesResizeMark[idx].GetComponent<RectTransform>().transform.localPosition = new Vector2(hc, hg);
+            imagesResizeMark[idx].GetComponent<RectTransform>().transform.localPosition = new Vector2(x, y);
         }
 
         // This is the store key for this pattern and input with the given command letter.
