@@ -640,7 +640,7 @@ public class ControlTarget : MonoBehaviour
             for (int i = 0; i < commands.Count; i++)
             {
                 string key = HevData.RewritePatternID("p0A" + commands[i], patternID, inputID);
-                returns[i] = "#" + HevData.RewritePatternID("p0A" + commands[i], patternID, inputID) + store[key];
+                returns[i] = "#" + key + store[key];
             }
             return returns;
         }

@@ -122,9 +122,9 @@ public class SequenceSetManager : MonoBehaviour {
                 nowPatternText.text = sequencer.NowPattern().ToString();
                 // Remaining time is the current pattern's duration minus the time already spent in
                 // it. For example, 90 - 25 = 65 is handed to TimeConvertToStr.
-                int rt = sequencer.NowPatternDuration() -
+                int remainingSeconds = sequencer.NowPatternDuration() -
                     nowSelectSequencerObject.sequencer.ElapsedTime;
-                remainingTimeText.text = sequencer.TimeConvertToStr(rt);
+                remainingTimeText.text = sequencer.TimeConvertToStr(remainingSeconds);
                 // The index label joins the row number and the letter of the current position. For
                 // example, row 3 at Order 1 shows "3-B".
                 nowIndexText.text = nowSelectSequencerObject.sequenceObjectId + "-" + patternIndex[sequencer.Order].ToString();
