@@ -47,7 +47,7 @@ public class LinkTests
                 }
                 var output = Player.Run(device, lines.ToArray());
 
-                var shown = output.Where(line => line.StartsWith("show Canvas/MainUI/NormalMessageLabel: ")).ToArray();
+                var shown = Player.ShownAll(output, "Canvas/MainUI/NormalMessageLabel");
                 Assert.Equal(times, shown.Length);
                 Assert.All(shown, line => Assert.Contains("active=True", line));
                 AppScene.Until(() => device.Received.Count(line => line == "#o0dB00000") >= times, 5);
@@ -231,7 +231,7 @@ public class LinkTests
                     "show Canvas/ProgressFrame/CanvasSortChanger/TextResult",
                     "show Canvas/MainUI/NotConnectedMessageLabel");
 
-                var results = output.Where(line => line.StartsWith("show Canvas/ProgressFrame/CanvasSortChanger/TextResult: ")).ToArray();
+                var results = Player.ShownAll(output, "Canvas/ProgressFrame/CanvasSortChanger/TextResult");
                 Assert.Equal(2, results.Length);
                 Assert.EndsWith("text=ダイレクトメモリの取得が完了しました", results[0]);
                 Assert.Equal(Enumerable.Range(0, 16).Select(i => i == 5 ? restoreLines[5] : "#m1Mw+" + i.ToString("X4") + new string('0', 32)), File.ReadAllLines(saved));
@@ -346,7 +346,7 @@ public class LinkTests
                     "wait 0.3",
                     "show Canvas/ProgressFrame/CanvasSortChanger/TextResult");
 
-                var results = output.Where(line => line.StartsWith("show Canvas/ProgressFrame/CanvasSortChanger/TextResult: ")).ToArray();
+                var results = Player.ShownAll(output, "Canvas/ProgressFrame/CanvasSortChanger/TextResult");
                 Assert.Equal(2, results.Length);
                 Assert.Contains("text=ダイレクトメモリの取得に失敗しました", results[0]);
                 Assert.False(File.Exists(saved));

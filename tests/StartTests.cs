@@ -51,7 +51,7 @@ public class StartTests
                 "mouse 10 10 up",
                 "show Canvas/HevOptionPopup");
 
-            var shown = output.Where(line => line.StartsWith("show Canvas/HevOptionPopup: ")).ToArray();
+            var shown = Player.ShownAll(output, "Canvas/HevOptionPopup");
             Assert.Equal(2, shown.Length);
             Assert.Contains("active=True", shown[0]);
             Assert.Contains("active=False", shown[1]);

@@ -47,12 +47,18 @@ public static class Player
         return (output.Result + errors.Result).Split('\n');
     }
 
-    /// <summary>The rest of the output line of `show path`.</summary>
+    /// <summary>The rest of the output line of `show path`, the last one.</summary>
     public static string Shown(string[] output, string path)
     {
-        var line = output.LastOrDefault(text => text.StartsWith("show " + path + ": "));
-        if (line == null) throw new Exception("nothing shown for " + path + " in:\n" + string.Join("\n", output));
-        return line.Substring(("show " + path + ": ").Length);
+        var shown = ShownAll(output, path);
+        if (shown.Length == 0) throw new Exception("nothing shown for " + path + " in:\n" + string.Join("\n", output));
+        return shown[shown.Length - 1];
+    }
+
+    /// <summary>The rest of every output line of `show path`, in order.</summary>
+    public static string[] ShownAll(string[] output, string path)
+    {
+        return output.Where(text => text.StartsWith("show " + path + ": ")).Select(text => text.Substring(("show " + path + ": ").Length)).ToArray();
     }
 
     /// <summary>Runs SQL on the tests' database; returns the first column of the first row.</summary>
